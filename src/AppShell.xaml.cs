@@ -1,6 +1,5 @@
 using Belnono.UI.Features.Account.Views;
 using Belnono.UI.Features.Dashboard.Views;
-using Belnono.UI.Features.Explore.Views;
 using Belnono.UI.Features.Record.Views;
 using Belnono.UI.Features.Sessions.Views;
 using Belnono.UI.Features.Settings.Views;

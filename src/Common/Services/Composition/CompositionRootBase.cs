@@ -190,7 +190,7 @@ namespace Belnono.UI.Common.Services.Composition
                                           _preferencesService.Value,
                                           _pushNotificationService.Value,
                                           _userInteractionService.Value,
-                                          taskPool: _schedulerService.Value.TaskPool);
+                                          taskPoolScheduler: _schedulerService.Value.TaskPool);
         }
 
         /// <summary>
@@ -448,10 +448,10 @@ namespace Belnono.UI.Common.Services.Composition
                                                _groupsRepository.Value);
 
                 case SessionsView _:
-                    // This page takes two parameters, in order: the board id and then the filter
-                    // string.
+                    // This page takes two parameters, in order: the board id and then the group
+                    // id.
                     return new SessionsViewModel(boardId: (string)parameterList?[0],
-                                                 filterString: (string)parameterList?[1],
+                                                 groupId: (string)parameterList?[1],
                                                  _schedulerService.Value,
                                                  _userInteractionService.Value,
                                                  _sessionsRepository.Value,
@@ -473,13 +473,13 @@ namespace Belnono.UI.Common.Services.Composition
 
                 case WebPage _:
                     // Parameter 0 is the URI to show.
-                    return new WebViewModel(uri: (string)parameterList?[0],
+                    return new WebViewModel(url: (string)parameterList?[0],
                                             _navigationService.Value);
 
                 case RemoteHtmlPage _:
-                    // Parameter 0 is the URL to show. The view model also reads remote config
+                    // Parameter 0 is the remote config key of the HTML. The view model reads remote config
                     // directly, not through the config service.
-                    return new RemoteHtmlViewModel(url: (string)parameterList?[0],
+                    return new RemoteHtmlViewModel(remoteConfigKey: (string)parameterList?[0],
                                                    _navigationService.Value,
                                                    _firebaseRemoteConfig.Value);
 

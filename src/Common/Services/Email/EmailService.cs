@@ -6,7 +6,7 @@ namespace Belnono.UI.Common.Services.Email
 {
     public sealed class EmailService : IEmailService
     {
-        public Task ComposeAsync(EmailMessage message) => Email.ComposeAsync(message);
+        public Task ComposeAsync(EmailMessage message) => Xamarin.Essentials.Email.ComposeAsync(message);
 
         /// <summary>
         /// Recipients come from the params array. When none are given, To is an empty list.

@@ -7,7 +7,6 @@ using Belnono.UI.Common.Services.Auth;
 using Belnono.UI.Features.Account.ViewModels;
 using Belnono.UI.Resources;
 using Belnono.UI.Resources.Icons;
-using Belnono.UI.Resources.Styles;
 using Xamarin.CommunityToolkit.Markup;
 using Xamarin.CommunityToolkit.Markup.LeftToRight;
 using Xamarin.Forms;
@@ -250,7 +249,7 @@ namespace Belnono.UI.Features.Account.Views
             .TextCenterHorizontal()
             .Bind<Label, string, string>(
               Label.TextProperty,
-              nameof(SignInViewModel.Workspace) + "." + nameof(Models.Workspace.Title),
+              nameof(SignInViewModel.Workspace) + "." + nameof(Common.Models.Workspace.Title),
               convert: x => Localization.LabelEnterEmailTitle.WithParams(x)
             )
             .Margins(0, 0, 0, 32),

@@ -7,7 +7,6 @@ using ReactiveUI;
 using System.Linq;
 using System.Reactive;
 using Belnono.UI.Common.Base;
-using Belnono.UI.Common.Data;
 using Belnono.UI.Common.Extensions;
 using Belnono.UI.Common.Models.Sessions;
 using Belnono.UI.Common.Repositories;

@@ -10,7 +10,6 @@ using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
 using static Xamarin.CommunityToolkit.Markup.GridRowsColumns;
 using static Belnono.UI.Resources.Icons.IconRef;
-using static Belnono.UI.Common.Utility.ControlUtility;
 
 namespace Belnono.UI.Features.Groups.Views
 {

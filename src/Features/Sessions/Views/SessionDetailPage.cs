@@ -121,7 +121,7 @@ namespace Belnono.UI.Features.Sessions.Views
                         TextColor = ColorsDictionary.Error,
                         BackgroundColor = Color.Transparent,
                         TextTransform = TextTransform.None,
-                        Text = Resources.Localization.ButtonTextDelete
+                        Text = UI.Resources.Localization.ButtonTextDelete
                     }
                         .Row(PageRow.Bottom).ColumnSpan(6).CenterHorizontal()
                         .Bind(nameof(ViewModel.DeleteCommand))
@@ -178,7 +178,7 @@ namespace Belnono.UI.Features.Sessions.Views
                             // empty, so a session without an image leaves no gap and no orphan
                             // header.
                             Style = StylesDictionary.LabelSessionDetailHeader,
-                            Text = Resources.Localization.LabelSessionDetailHeroImage
+                            Text = UI.Resources.Localization.LabelSessionDetailHeroImage
                         }
                         .Row(0).Top()
                         .Bind(IsVisibleProperty, VmHeroImageUrlPath, 
@@ -192,7 +192,7 @@ namespace Belnono.UI.Features.Sessions.Views
                     new Label
                         {
                             Style = StylesDictionary.LabelSessionDetailHeader,
-                            Text = Resources.Localization.LabelSessionDetailKeywords,
+                            Text = UI.Resources.Localization.LabelSessionDetailKeywords,
                         }
                         .Row(2).Margins(top:16).Top(),
                     new Label { Style = StylesDictionary.LabelTextLight }
@@ -203,7 +203,7 @@ namespace Belnono.UI.Features.Sessions.Views
                     new Label
                         {
                             Style = StylesDictionary.LabelSessionDetailHeader,
-                            Text = Resources.Localization.LabelSessionDetailSpeakers,
+                            Text = UI.Resources.Localization.LabelSessionDetailSpeakers,
                         }
                         .Row(4).Top()
                         .Bind(IsVisibleProperty, VmSpeakersPath, 
@@ -220,7 +220,7 @@ namespace Belnono.UI.Features.Sessions.Views
                     new Label
                         {
                             Style = StylesDictionary.LabelSessionDetailHeader,
-                            Text = Resources.Localization.LabelSessionDetailTranscribedText,
+                            Text = UI.Resources.Localization.LabelSessionDetailTranscribedText,
                         }
                         .Row(6).Margins(0, 16).Top(),
                     new ContentBlocksView { Style = StylesDictionary.LabelTextLight }

@@ -1,7 +1,6 @@
 using Belnono.UI.Common.Base;
 using Belnono.UI.Common.Controls;
 using Belnono.UI.Common.Effects;
-using Belnono.UI.Common.ViewModels;
 using Belnono.UI.Features.Sessions.ViewModels;
 using Belnono.UI.Resources;
 using Belnono.UI.Resources.Icons;
@@ -117,7 +116,7 @@ namespace Belnono.UI.Features.Sessions.Views
                         }
                         .ColumnSpan(5)
                         .Margin(4)
-                        .Bind(nameof(SessionItemViewModel.NavigateToDetailsCommand)),
+                        .Bind(nameof(SessionCellViewModel.NavigateToDetailsCommand)),
                         
                         new Label
                             {
@@ -132,7 +131,7 @@ namespace Belnono.UI.Features.Sessions.Views
                             .Column(0)
                             .CenterVertical()
                             .AndroidElevation()
-                            .Bind(nameof(SessionItemViewModel.CreationDateString)),
+                            .Bind(nameof(SessionCellViewModel.CreationDateString)),
                         
                         new BoxView
                         {
@@ -157,7 +156,7 @@ namespace Belnono.UI.Features.Sessions.Views
                             .Start()
                             .Margin(8)
                             .AndroidElevation()
-                            .Bind(nameof(SessionItemViewModel.Title)),
+                            .Bind(nameof(SessionCellViewModel.Title)),
                         
                         new BoxView
                         {
@@ -180,7 +179,7 @@ namespace Belnono.UI.Features.Sessions.Views
                             .Column(4)
                             .Center()
                             .AndroidElevation()
-                            .Bind(nameof(SessionItemViewModel.EditTitleCommand)),
+                            .Bind(nameof(SessionCellViewModel.EditTitleCommand)),
                     }
                 }
                 .Paddings(16, 0, 16)
