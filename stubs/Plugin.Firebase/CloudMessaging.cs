@@ -37,7 +37,7 @@ namespace Plugin.Firebase.CloudMessaging
 
     public static class CrossFirebaseCloudMessaging
     {
-        public static IFirebaseCloudMessaging Current { get; } = new FirebaseCloudMessagingImplementation();
+        public static IFirebaseCloudMessaging Current => DataFolder.PerInstall(() => new FirebaseCloudMessagingImplementation());
     }
 
     public sealed class FirebaseCloudMessagingImplementation : IFirebaseCloudMessaging

@@ -67,6 +67,14 @@ namespace Plugin.Firebase.Common
             }
         }
 
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<(Type, string), object> _installs =
+            new System.Collections.Concurrent.ConcurrentDictionary<(Type, string), object>();
+
+        /// <summary>
+        /// One instance per install, that is per data folder, so each install has its own events.
+        /// </summary>
+        public static T PerInstall<T>(Func<T> create) => (T)_installs.GetOrAdd((typeof(T), Path), _ => create());
+
         public static void WriteToOutbox(string kind, string text)
         {
             var outbox = Directory.CreateDirectory(Combine("outbox")).FullName;

@@ -1,6 +1,7 @@
 // Stand-in for Plugin.Firebase's Dynamic Links (the service cannot be reached here): the link the
 // app was opened with, and links received while it runs, both handed over by the host.
 using System;
+using Plugin.Firebase.Common;
 using Plugin.Firebase.DynamicLinks.EventArgs;
 
 namespace Plugin.Firebase.DynamicLinks
@@ -13,7 +14,7 @@ namespace Plugin.Firebase.DynamicLinks
 
     public static class CrossFirebaseDynamicLinks
     {
-        public static IFirebaseDynamicLinks Current { get; } = new FirebaseDynamicLinksImplementation();
+        public static IFirebaseDynamicLinks Current => DataFolder.PerInstall(() => new FirebaseDynamicLinksImplementation());
     }
 
     public sealed class FirebaseDynamicLinksImplementation : IFirebaseDynamicLinks

@@ -1,7 +1,8 @@
 // Stand-in for Plugin.Firebase's Remote Config (the service cannot be reached here): defaults
 // from the app; a fetch reads the console's values from remote_config.json in the data folder
 // (a JSON object of key and value), at most once per minimum fetch interval of an install (data
-// folder), and activates them.
+// folder) while the app runs, and activates them; the activated values are kept in
+// remote_config_activated.json, as the SDK keeps them across starts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,7 +43,7 @@ namespace Plugin.Firebase.RemoteConfig
     public sealed class FirebaseRemoteConfigImplementation : IFirebaseRemoteConfig
     {
         readonly Dictionary<string, string> _defaults = new Dictionary<string, string>();
-        Dictionary<string, string> _activated = new Dictionary<string, string>();
+        const string ActivatedFile = "remote_config_activated.json";
         RemoteConfigSettings _settings = new RemoteConfigSettings(TimeSpan.FromHours(12), null);
         DateTimeOffset? _lastFetch;
         string _fetchedFrom;
@@ -72,27 +73,28 @@ namespace Plugin.Firebase.RemoteConfig
                 {
                     return;
                 }
-                var fetched = new Dictionary<string, string>();
+                var fetched = new JObject();
                 foreach (var property in DataFolder.ReadJson("remote_config.json").Properties())
                 {
                     fetched[property.Name] = property.Value.Type == JTokenType.String
                         ? (string)property.Value
                         : property.Value.ToString(Newtonsoft.Json.Formatting.None);
                 }
-                _activated = fetched;
+                DataFolder.WriteJson(ActivatedFile, fetched);
                 _lastFetch = DateTimeOffset.Now;
                 _fetchedFrom = DataFolder.Path;
             });
 
         public string GetString(string key)
         {
-            if (_activated.TryGetValue(key, out var value))
+            var activated = (string)DataFolder.ReadJson(ActivatedFile)[key];
+            if (activated != null)
             {
-                return value;
+                return activated;
             }
             lock (_defaults)
             {
-                return _defaults.TryGetValue(key, out value) ? value : "";
+                return _defaults.TryGetValue(key, out var value) ? value : "";
             }
         }
 

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Belnono.UI;
+using Belnono.UI.Common.Controls;
+using Belnono.UI.Common.Services.Composition;
+using Belnono.UI.Common.Services.Logging;
+using Belnono.UI.Common.Services.Scheduler;
+using Plugin.Firebase.CloudMessaging;
+using Plugin.Firebase.DynamicLinks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Belnono.Host
+{
+    /// <summary>
+    /// What a dialog, action sheet or prompt shows, and the way to answer it.
+    /// </summary>
+    public sealed class Dialog
+    {
+        readonly Action<string> _answer;
+
+        public Dialog(string kind, string title, string message, string[] buttons, Action<string> answer)
+        {
+            Kind = kind;
+            Title = title;
+            Message = message;
+            Buttons = buttons;
+            _answer = answer;
+        }
+
+        public string Kind { get; }
+        public string Title { get; }
+        public string Message { get; }
+        public string[] Buttons { get; }
+
+        /// <summary>
+        /// A button's text, the text of a prompt, or null to cancel.
+        /// </summary>
+        public void Answer(string answer) => _answer(answer);
+
+        public override string ToString() => $"{Kind}: {Title} | {Message} [{string.Join(" | ", Buttons.Where(x => x != null))}]";
+    }
+
+    /// <summary>
+    /// The phone platform's part: starts Forms without drawing, creates the composition root, the
+    /// app and its shell, shows pages as they come and go, and prints what a screen would show.
+    /// </summary>
+    public sealed class HostApp
+    {
+        static PlatformServices _platform;
+        static IDisposable _logWriting;
+        readonly TextWriter _output;
+        readonly BlockingCollection<Dialog> _dialogs = new BlockingCollection<Dialog>();
+        Page _shownPage;
+
+        HostApp(TextWriter output) => _output = output;
+
+        public App App { get; private set; }
+
+        public Shell Shell => (Shell)App.MainPage;
+
+        public HostCompositionRoot Root { get; private set; }
+
+        /// <summary>
+        /// Starts the app on the data folder, opened with the link when one is given.
+        /// </summary>
+        public static HostApp Start(string dataFolder, string link, TextWriter output)
+        {
+            Environment.SetEnvironmentVariable("BELNONO_DATA", Directory.CreateDirectory(dataFolder).FullName);
+            var host = new HostApp(output);
+            if (_platform == null)
+            {
+                _platform = new PlatformServices();
+                Device.PlatformServices = _platform;
+                Device.Info = new HostDeviceInfo();
+                DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+                ReactiveUI.XamForms.Registrations.Register();
+            }
+            _logWriting?.Dispose();
+            _logWriting = LogOutputService.Start(Path.Combine(dataFolder, "logs"));
+            MessagingCenter.Subscribe<Page, AlertArguments>(host, Page.AlertSignalName, (_, x) =>
+                host.Show(new Dialog("dialog", x.Title, x.Message, new[] { x.Accept, x.Cancel }, a => x.SetResult(a != null && a == x.Accept))));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(host, Page.ActionSheetSignalName, (_, x) =>
+                host.Show(new Dialog("sheet", x.Title, null, x.Buttons.Append(x.Cancel).ToArray(), x.SetResult)));
+            MessagingCenter.Subscribe<Page, PromptArguments>(host, Page.PromptSignalName, (_, x) =>
+                host.Show(new Dialog("prompt", x.Title, x.Message, new[] { x.Accept, x.Cancel }, x.SetResult)));
+            ((FirebaseDynamicLinksImplementation)CrossFirebaseDynamicLinks.Current).OpenWith(link);
+            host.Root = new HostCompositionRoot();
+            ViewModelResolver.Initialize(host.Root);
+            Schedulers.Initialize(host.Root.ResolveSchedulerService());
+            host.OnMain(() =>
+            {
+                host.App = new App();
+                Application.Current = host.App;
+                EnablePlatform(host.Shell);
+                host.Shell.Navigated += (_, __) => host.ShowCurrentPage();
+                ((IShellContentController)host.Shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+                host.ShowCurrentPage();
+                host.App.SendStart();
+            });
+            return host;
+        }
+
+        /// <summary>
+        /// Stops answering for this start; the next start brings a new app.
+        /// </summary>
+        public void Stop()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+        }
+
+        public void OnMain(Action action) => OnMain(() =>
+        {
+            action();
+            return 0;
+        });
+
+        public T OnMain<T>(Func<T> function) =>
+            Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(function).GetAwaiter().GetResult() : function();
+
+        /// <summary>
+        /// The page on top: the last modal page, else the shell's current page.
+        /// </summary>
+        public Page CurrentPage => OnMain(() => Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage);
+
+        /// <summary>
+        /// Sends disappearing and appearing when the page on top changed, and prints it.
+        /// </summary>
+        public void ShowCurrentPage()
+        {
+            var page = Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage;
+            if (page == _shownPage)
+            {
+                return;
+            }
+            ((IPageController)_shownPage)?.SendDisappearing();
+            _shownPage = page;
+            if (page != null)
+            {
+                EnablePlatform(page);
+                ((IPageController)page).SendAppearing();
+                _output.WriteLine($"page: {page.GetType().Name}");
+            }
+        }
+
+        void Show(Dialog dialog)
+        {
+            _output.WriteLine(dialog);
+            _dialogs.Add(dialog);
+        }
+
+        /// <summary>
+        /// The next dialog the app shows, waiting for it up to the timeout.
+        /// </summary>
+        public Dialog NextDialog(TimeSpan timeout) =>
+            _dialogs.TryTake(out var dialog, timeout) ? dialog : throw new TimeoutException("No dialog was shown");
+
+        public bool TryTakeDialog(out Dialog dialog) => _dialogs.TryTake(out dialog);
+
+        /// <summary>
+        /// Waits until the condition holds on the main thread.
+        /// </summary>
+        public void WaitUntil(Func<bool> condition, TimeSpan timeout, string what)
+        {
+            var end = DateTime.Now + timeout;
+            while (!OnMain(condition))
+            {
+                if (DateTime.Now > end)
+                {
+                    throw new TimeoutException($"Waited in vain for {what}");
+                }
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Every element of the page on top, the page first.
+        /// </summary>
+        public IEnumerable<Element> Elements() => OnMain(() => Descendants(CurrentPageOnMain()).ToList());
+
+        Page CurrentPageOnMain() => Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage;
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+        /// <summary>
+        /// Presses the visible button with this text, or the icon button with this icon.
+        /// </summary>
+        public void Press(string textOrIcon) => OnMain(() =>
+        {
+            var element = Descendants(CurrentPageOnMain()).FirstOrDefault(x => x is Button b && b.Text == textOrIcon && IsShown(b) ||
+                                                                         x is IconButton i && i.Icon == textOrIcon && IsShown(i))
+                          ?? throw new ArgumentException($"No button {textOrIcon} on {CurrentPageOnMain().GetType().Name}");
+            if (element is Button button)
+            {
+                ((IButtonController)button).SendClicked();
+            }
+            else
+            {
+                IconButton.Execute(((IconButton)element).Command);
+            }
+        });
+
+        /// <summary>
+        /// Types the text into the visible entry with this placeholder.
+        /// </summary>
+        public void Enter(string placeholder, string text) => OnMain(() =>
+        {
+            var entry = Descendants(CurrentPageOnMain()).OfType<Entry>().FirstOrDefault(x => x.Placeholder == placeholder && IsShown(x))
+                        ?? throw new ArgumentException($"No entry {placeholder} on {CurrentPageOnMain().GetType().Name}");
+            entry.Text = text;
+        });
+
+        /// <summary>
+        /// The texts of the visible labels of the page on top.
+        /// </summary>
+        public IReadOnlyList<string> Texts() =>
+            OnMain(() => Descendants(CurrentPageOnMain()).OfType<Label>().Where(IsShown).Select(x => x.Text).Where(x => !string.IsNullOrEmpty(x)).ToList());
+
+        static bool IsShown(Element element)
+        {
+            for (var e = element; e != null; e = e.Parent)
+            {
+                if (e is VisualElement v && !v.IsVisible)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public void ReceiveLink(string link) => ((FirebaseDynamicLinksImplementation)CrossFirebaseDynamicLinks.Current).Receive(link);
+
+        public void TapNotification(IDictionary<string, string> data) =>
+            ((FirebaseCloudMessagingImplementation)CrossFirebaseCloudMessaging.Current).OnNotificationTapped(new FCMNotification(null, null, data));
+
+        /// <summary>
+        /// What a renderer does when it shows a page: alerts and prompts are sent from then on.
+        /// </summary>
+        static void EnablePlatform(VisualElement element) =>
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                                 .SetValue(element, true);
+    }
+}
