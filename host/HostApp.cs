@@ -80,7 +80,7 @@ namespace Belnono.Host
                 Device.PlatformServices = _platform;
                 Device.Info = new HostDeviceInfo();
                 DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-                ReactiveUI.XamForms.Registrations.Register();
+                ReactiveUI.XamForms.PlatformRegistrations.Register();
             }
             _logWriting?.Dispose();
             _logWriting = LogOutputService.Start(Path.Combine(dataFolder, "logs"));

@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace ReactiveUI.XamForms
 {
-    public static class Registrations
+    public static class PlatformRegistrations
     {
         public static void Register()
         {
