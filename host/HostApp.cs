@@ -192,22 +192,28 @@ namespace Belnono.Host
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>
-        /// Presses the visible button with this text, or the icon button with this icon.
+        /// Presses the visible button with this text, or the icon button with this icon, once it
+        /// is enabled (its command's state reaches it through the main thread).
         /// </summary>
-        public void Press(string textOrIcon) => OnMain(() =>
+        public void Press(string textOrIcon)
         {
-            var element = Descendants(CurrentPageOnMain()).FirstOrDefault(x => x is Button b && b.Text == textOrIcon && IsShown(b) ||
-                                                                         x is IconButton i && i.Icon == textOrIcon && IsShown(i))
-                          ?? throw new ArgumentException($"No button {textOrIcon} on {CurrentPageOnMain().GetType().Name}");
-            if (element is Button button)
+            var element = OnMain(() => Descendants(CurrentPageOnMain()).FirstOrDefault(x => x is Button b && b.Text == textOrIcon && IsShown(b) ||
+                                                                                   x is IconButton i && i.Icon == textOrIcon && IsShown(i))
+                                       ?? throw new ArgumentException($"No button {textOrIcon} on {CurrentPageOnMain().GetType().Name}"));
+            bool IsEnabled() => element is Button button ? button.IsEnabled : ((IconButton)element).Command?.CanExecute(null) ?? true;
+            WaitUntil(IsEnabled, TimeSpan.FromSeconds(2), $"{textOrIcon} to be enabled");
+            OnMain(() =>
             {
-                ((IButtonController)button).SendClicked();
-            }
-            else
-            {
-                IconButton.Execute(((IconButton)element).Command);
-            }
-        });
+                if (element is Button button)
+                {
+                    ((IButtonController)button).SendClicked();
+                }
+                else
+                {
+                    IconButton.Execute(((IconButton)element).Command);
+                }
+            });
+        }
 
         /// <summary>
         /// Types the text into the visible entry with this placeholder.
@@ -220,10 +226,13 @@ namespace Belnono.Host
         });
 
         /// <summary>
-        /// The texts of the visible labels of the page on top.
+        /// The texts of the visible labels and buttons of the page on top.
         /// </summary>
         public IReadOnlyList<string> Texts() =>
-            OnMain(() => Descendants(CurrentPageOnMain()).OfType<Label>().Where(IsShown).Select(x => x.Text).Where(x => !string.IsNullOrEmpty(x)).ToList());
+            OnMain(() => Descendants(CurrentPageOnMain()).Where(IsShown)
+                                                         .Select(x => x is Label label ? label.Text : (x as Button)?.Text)
+                                                         .Where(x => !string.IsNullOrEmpty(x))
+                                                         .ToList());
 
         static bool IsShown(Element element)
         {

@@ -72,8 +72,24 @@ namespace Belnono.Tests
 
         public void SetPreference(string key, object value) => ChangeJson("preferences.json", x => x[key] = JToken.FromObject(value));
 
-        public JObject ReadJson(string name) =>
-            File.Exists(Path.Combine(Data, name)) ? JObject.Parse(File.ReadAllText(Path.Combine(Data, name))) : new JObject();
+        /// <summary>
+        /// Reads again while the app is in the middle of writing the file.
+        /// </summary>
+        public JObject ReadJson(string name)
+        {
+            var path = Path.Combine(Data, name);
+            for (var i = 0; ; i++)
+            {
+                try
+                {
+                    return File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+                }
+                catch (Newtonsoft.Json.JsonReaderException) when (i < 50)
+                {
+                    Thread.Sleep(10);
+                }
+            }
+        }
 
         public void WriteJson(string name, JObject json) => File.WriteAllText(Path.Combine(Data, name), json.ToString());
 
@@ -94,7 +110,22 @@ namespace Belnono.Tests
 
         public Dialog NextDialog() => Host.NextDialog(Timeout);
 
+        /// <summary>
+        /// The next dialog, which must have this title.
+        /// </summary>
+        public Dialog NextDialog(string title)
+        {
+            var dialog = NextDialog();
+            Assert.True(dialog.Title == title, $"Expected {title}, shown: {dialog}\n{Output}");
+            return dialog;
+        }
+
         public void WaitUntil(Func<bool> condition, string what) => Host.WaitUntil(condition, Timeout, what);
+
+        /// <summary>
+        /// Until then the app uses its default remote config, which names no shop here.
+        /// </summary>
+        public void WaitForRemoteConfig() => WaitUntil(() => File.Exists(Path.Combine(Data, "remote_config_activated.json")), "the remote config fetch");
 
         public void WaitForPage<TPage>() => WaitUntil(() => Host.CurrentPage is TPage, typeof(TPage).Name);
 
