@@ -188,8 +188,37 @@ namespace Belnono.Host
 
         Page CurrentPageOnMain() => Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage;
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+        /// <summary>
+        /// An items view shows the views of its items, the current one of a carousel, as its
+        /// renderer would create them from the template.
+        /// </summary>
         static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+            new[] { element }.Concat((element is ItemsView itemsView ? ItemViews(itemsView) : ((IElementController)element).LogicalChildren)
+                                     .SelectMany(Descendants));
+
+        static IEnumerable<Element> ItemViews(ItemsView itemsView)
+        {
+            var items = itemsView.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>();
+            if (itemsView is CarouselView carousel)
+            {
+                items = items.Skip(carousel.Position).Take(1);
+            }
+            var views = _itemViews.GetValue(itemsView, _ => new Dictionary<object, View>(new ItemComparer()));
+            foreach (var item in items.ToList())
+            {
+                if (!views.TryGetValue(item, out var view))
+                {
+                    var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
+                    views[item] = view = (View)template.CreateContent();
+                    view.BindingContext = item;
+                    itemsView.AddLogicalChild(view);
+                }
+                yield return view;
+            }
+        }
 
         /// <summary>
         /// Presses the visible button with this text, or the icon button with this icon, once it
@@ -244,6 +273,16 @@ namespace Belnono.Host
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// Items are the same when they are equal values, or the same object.
+        /// </summary>
+        sealed class ItemComparer : IEqualityComparer<object>
+        {
+            public new bool Equals(object x, object y) => x is ValueType ? x.Equals(y) : ReferenceEquals(x, y);
+
+            public int GetHashCode(object item) => item is ValueType ? item.GetHashCode() : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(item);
         }
 
         public void ReceiveLink(string link) => ((FirebaseDynamicLinksImplementation)CrossFirebaseDynamicLinks.Current).Receive(link);

@@ -1,8 +1,8 @@
 // Stand-in for Plugin.Firebase's Auth (the service cannot be reached here): accounts kept in
 // auth.json in the data folder ({"accounts": [{"uid", "email", "password"}]}, which an
 // administrator may add to by hand); a sent sign-in link is written to the outbox and works once,
-// for the e-mail it was sent to; a new account gets its users/{uid} document, as the backend's
-// trigger does.
+// for the e-mail it was sent to; a signed-in account without a users/{uid} document gets one, as
+// the backend's trigger writes it for a new account.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -79,7 +79,7 @@ namespace Plugin.Firebase.Auth
         }
 
         public Task<IFirebaseUser> SignInWithEmailAndPasswordAsync(string email, string password) =>
-            Task.Run(() => DataFolder.Change(FileName, auth =>
+            Task.Run(() => CreateUserDocument(DataFolder.Change(FileName, auth =>
             {
                 var account = FindAccount(auth, email);
                 if (account == null || account["password"] == null || (string)account["password"] != password)
@@ -87,16 +87,13 @@ namespace Plugin.Firebase.Auth
                     throw new FirebaseException("The e-mail or the password is wrong");
                 }
                 return SignIn(auth, account);
-            }));
+            })));
 
         /// <summary>
         /// Only a code sent to this e-mail, and only once; an unknown e-mail gets a new account.
         /// </summary>
         public Task<IFirebaseUser> SignInWithEmailLinkAsync(string email, string link) =>
-            Task.Run(() =>
-            {
-                var isNew = false;
-                var user = DataFolder.Change(FileName, auth =>
+            Task.Run(() => CreateUserDocument(DataFolder.Change(FileName, auth =>
                 {
                     var code = Code(link);
                     var issued = auth["links"]?[code ?? ""];
@@ -108,18 +105,11 @@ namespace Plugin.Firebase.Auth
                     var account = FindAccount(auth, email);
                     if (account == null)
                     {
-                        isNew = true;
                         account = new JObject { ["uid"] = Guid.NewGuid().ToString("N"), ["email"] = email };
                         Accounts(auth).Add(account);
                     }
                     return SignIn(auth, account);
-                });
-                if (isNew)
-                {
-                    CreateUserDocument(user);
-                }
-                return user;
-            });
+                })));
 
         public Task SendSignInLink(string toEmail, ActionCodeSettings actionCodeSettings) =>
             Task.Run(() =>
@@ -181,7 +171,14 @@ namespace Plugin.Firebase.Auth
             return query["mode"] == "signIn" ? query["oobCode"] : null;
         }
 
-        static void CreateUserDocument(IFirebaseUser user) =>
-            Store.Change(x => x[$"users/{user.Uid}"] = new JObject { ["id"] = user.Uid, ["email"] = user.Email });
+        /// <summary>
+        /// The account's user document, when it has none yet: the backend's trigger writes it for
+        /// a new account, and here also for one an administrator added by hand.
+        /// </summary>
+        static IFirebaseUser CreateUserDocument(IFirebaseUser user)
+        {
+            Store.Change(x => x[$"users/{user.Uid}"] ??= new JObject { ["id"] = user.Uid, ["email"] = user.Email });
+            return user;
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace ShopServer
                 }
             });
 
-            app.MapPost("/customers", (string email, string first_name, string last_name) =>
+            app.MapPost("/customers", (string email, string? first_name, string? last_name) =>
             {
                 lock (fileLock)
                 {

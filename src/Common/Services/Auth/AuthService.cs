@@ -173,7 +173,8 @@ namespace Belnono.UI.Common.Services.Auth
         {
             return FetchSignInMethods(email)
                   .Select(x => x != null ? x.FirstOrDefault().ToSignInMethod() : SignInMethod.Register)
-                  .CombineLatest(FetchWpCustomer(email), (x, y) => (signInMethod: x, wpCustomer: y))
+                  .CombineLatest(FetchWpCustomer(email).Catch((WpCustomerNotFoundException _) => Observable.Return<WpCustomer>(null)),
+                                 (x, y) => (signInMethod: x, wpCustomer: y))
                   .Select(x => x.wpCustomer != null && x.signInMethod == SignInMethod.Register
                                 ? SignInMethod.Password
                                 : x.signInMethod);
