@@ -62,6 +62,12 @@ namespace Belnono.Host
                         Console.WriteLine($"  {p.Name} = {p.GetValue(vm)}");
                     }
                     break;
+                case "tree":
+                    foreach (var e in host.Elements())
+                    {
+                        Console.WriteLine($"  {e.GetType().Name} {(e as Xamarin.Forms.VisualElement)?.IsVisible} {(e as Xamarin.Forms.Button)?.Text}");
+                    }
+                    break;
                 case "wait":
                     System.Threading.Thread.Sleep(int.Parse(argument ?? "500"));
                     break;

@@ -13,7 +13,8 @@ namespace Xamarin.CommunityToolkit.Markup
         {
             [typeof(Button)] = Button.CommandProperty,
             [typeof(Label)] = Label.TextProperty,
-            [typeof(Entry)] = Entry.TextProperty
+            [typeof(Entry)] = Entry.TextProperty,
+            [typeof(ItemsView)] = ItemsView.ItemsSourceProperty
         };
 
         /// <summary>
