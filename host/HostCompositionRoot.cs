@@ -35,6 +35,11 @@ namespace Belnono.Host
         public Task<int> ShowAsDialogAsync(UserInfo userInfo) =>
             Device.InvokeOnMainThreadAsync(async () =>
             {
+                if (userInfo.DefaultButtons.Count == 1 && userInfo.CancelButton == null)
+                {
+                    await Page.DisplayAlert(userInfo.Title, userInfo.Message, userInfo.DefaultButtons[0]);
+                    return 0;
+                }
                 if (userInfo.DefaultButtons.Count == 1)
                 {
                     var accepted = await Page.DisplayAlert(userInfo.Title, userInfo.Message, userInfo.DefaultButtons[0], userInfo.CancelButton);
