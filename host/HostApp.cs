@@ -222,24 +222,30 @@ namespace Belnono.Host
 
         /// <summary>
         /// Presses the visible button with this text, or the icon button with this icon, once it
-        /// is enabled (its command's state reaches it through the main thread).
+        /// is shown and enabled (a command's state reaches its button through the main thread).
         /// </summary>
         public void Press(string textOrIcon)
         {
-            var element = OnMain(() => Descendants(CurrentPageOnMain()).FirstOrDefault(x => x is Button b && b.Text == textOrIcon && IsShown(b) ||
-                                                                                   x is IconButton i && i.Icon == textOrIcon && IsShown(i))
-                                       ?? throw new ArgumentException($"No button {textOrIcon} on {CurrentPageOnMain().GetType().Name}"));
-            bool IsEnabled() => element is Button button ? button.IsEnabled : ((IconButton)element).Command?.CanExecute(null) ?? true;
-            WaitUntil(IsEnabled, TimeSpan.FromSeconds(2), $"{textOrIcon} to be enabled");
+            Element Find() => Descendants(CurrentPageOnMain()).FirstOrDefault(x => (x is Button b && b.Text == textOrIcon && b.IsEnabled ||
+                                                                                    x is IconButton i && i.Icon == textOrIcon && (i.Command?.CanExecute(null) ?? true)) &&
+                                                                                   IsShown(x));
+            try
+            {
+                WaitUntil(() => Find() != null, TimeSpan.FromSeconds(2), textOrIcon);
+            }
+            catch (TimeoutException)
+            {
+                throw new ArgumentException($"No enabled button {textOrIcon} on {CurrentPage.GetType().Name}");
+            }
             OnMain(() =>
             {
-                if (element is Button button)
+                if (Find() is Button button)
                 {
                     ((IButtonController)button).SendClicked();
                 }
                 else
                 {
-                    IconButton.Execute(((IconButton)element).Command);
+                    IconButton.Execute(((IconButton)Find()).Command);
                 }
             });
         }
