@@ -73,7 +73,8 @@ namespace Belnono.Host
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
             await new HttpClient().GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() =>
+            new FolderStorage(Path.Combine(Environment.GetEnvironmentVariable("BELNONO_DATA") ?? "data", "cache"));
 
         public void OpenUriAction(Uri uri) => Console.WriteLine($"open: {uri}");
 
@@ -106,6 +107,32 @@ namespace Belnono.Host
 
             protected override void DisableTimer() => _timer?.Dispose();
         }
+    }
+
+    /// <summary>
+    /// The app's own store (Forms keeps its image cache there), a folder in the data folder.
+    /// </summary>
+    sealed class FolderStorage : IIsolatedStorageFile
+    {
+        readonly string _root;
+
+        public FolderStorage(string root) => _root = Directory.CreateDirectory(root).FullName;
+
+        string Full(string path) => Path.Combine(_root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     public sealed class HostDeviceInfo : DeviceInfo

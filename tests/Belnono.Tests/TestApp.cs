@@ -120,7 +120,17 @@ namespace Belnono.Tests
             return dialog;
         }
 
-        public void WaitUntil(Func<bool> condition, string what) => Host.WaitUntil(condition, Timeout, what);
+        public void WaitUntil(Func<bool> condition, string what)
+        {
+            try
+            {
+                Host.WaitUntil(condition, Timeout, what);
+            }
+            catch (TimeoutException e)
+            {
+                throw new TimeoutException($"{e.Message}; the app printed:\n{Output}");
+            }
+        }
 
         /// <summary>
         /// Until then the app uses its default remote config, which names no shop here.
