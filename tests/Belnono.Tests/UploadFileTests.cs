@@ -118,7 +118,7 @@ namespace Belnono.Tests
             app.Host.Press("Save session");
             app.NextDialog("Something went wrong");
             Assert.IsType<CreateSessionPage>(app.Host.CurrentPage);
-            Assert.False(viewModel.ShowsProgressIndicator);
+            app.WaitUntil(() => !viewModel.ShowsProgressIndicator, "the end of progress");
 
             app.ChangeJson("auth.json", x => x["current_uid"] = "u1");
             app.Host.OnMain(() =>
