@@ -221,17 +221,18 @@ namespace Belnono.Host
         }
 
         /// <summary>
-        /// Presses the visible button with this text, or the icon button with this icon, once it
-        /// is shown and enabled (a command's state reaches its button through the main thread).
+        /// Presses the first visible button with this text, or icon button with this icon, once
+        /// it is enabled (a command's state reaches its button through the main thread).
         /// </summary>
         public void Press(string textOrIcon)
         {
-            Element Find() => Descendants(CurrentPageOnMain()).FirstOrDefault(x => (x is Button b && b.Text == textOrIcon && b.IsEnabled ||
-                                                                                    x is IconButton i && i.Icon == textOrIcon && (i.Command?.CanExecute(null) ?? true)) &&
+            Element Find() => Descendants(CurrentPageOnMain()).FirstOrDefault(x => (x is Button b && b.Text == textOrIcon || x is IconButton i && i.Icon == textOrIcon) &&
                                                                                    IsShown(x));
+            bool IsEnabled(Element x) => x is Button button ? button.IsEnabled : ((IconButton)x).Command?.CanExecute(null) ?? true;
+            Element element = null;
             try
             {
-                WaitUntil(() => Find() != null, TimeSpan.FromSeconds(2), textOrIcon);
+                WaitUntil(() => (element = Find()) != null && IsEnabled(element), TimeSpan.FromSeconds(2), textOrIcon);
             }
             catch (TimeoutException)
             {
@@ -239,13 +240,13 @@ namespace Belnono.Host
             }
             OnMain(() =>
             {
-                if (Find() is Button button)
+                if (element is Button button)
                 {
                     ((IButtonController)button).SendClicked();
                 }
                 else
                 {
-                    IconButton.Execute(((IconButton)Find()).Command);
+                    IconButton.Execute(((IconButton)element).Command);
                 }
             });
         }

@@ -106,7 +106,7 @@ namespace Plugin.Firebase.Firestore
     static class Store
     {
         const string FileName = "firestore.json";
-        static readonly List<Action> _listeners = new List<Action>();
+        static readonly List<(string folder, Action listener)> _listeners = new List<(string, Action)>();
 
         public static JObject Read() => DataFolder.ReadJson(FileName);
 
@@ -122,7 +122,7 @@ namespace Plugin.Firebase.Firestore
             Action[] listeners;
             lock (_listeners)
             {
-                listeners = _listeners.ToArray();
+                listeners = _listeners.Where(x => x.folder == DataFolder.Path).Select(x => x.listener).ToArray();
             }
             foreach (var listener in listeners)
             {
@@ -130,18 +130,22 @@ namespace Plugin.Firebase.Firestore
             }
         }
 
+        /// <summary>
+        /// The listener hears the changes of the install (data folder) it was added in.
+        /// </summary>
         public static IDisposable Listen(Action listener)
         {
+            var entry = (DataFolder.Path, listener);
             lock (_listeners)
             {
-                _listeners.Add(listener);
+                _listeners.Add(entry);
             }
             listener();
             return new Subscription(() =>
             {
                 lock (_listeners)
                 {
-                    _listeners.Remove(listener);
+                    _listeners.Remove(entry);
                 }
             });
         }

@@ -121,5 +121,20 @@ namespace Belnono.Tests
             Assert.Equal("Old", (string)store["workspaces/anna@example.com/boards/default/groups/default/sessions/s1"]["title"]);
             Assert.Null(store["workspaces/anna@example.com/sessions/s1"]);
         }
+
+        [Fact]
+        public void AFailedMigrationShowsItsErrorAndKeepsTheVersion()
+        {
+            using var app = new TestApp(x =>
+            {
+                x.SignedIn();
+                x.SetPreference("migration_version", 0);
+                x.ChangeJson("firestore.json", y => y["workspaces/anna@example.com/boards/b9"] = new JObject { ["creation_date"] = "no date" });
+            }).Start();
+
+            var dialog = app.NextDialog("Update failed");
+            Assert.StartsWith("Your data could not be updated from version 0: ", dialog.Message);
+            Assert.Equal(0, (long)app.ReadJson("preferences.json")["migration_version"]);
+        }
     }
 }

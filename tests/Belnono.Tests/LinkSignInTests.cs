@@ -123,6 +123,7 @@ namespace Belnono.Tests
             app.WaitForPage<UI.Features.Record.Views.RecordPage>();
             app.Host.ReceiveLink(link);
             app.WaitUntil(() => app.ReadJson("auth.json")["current_uid"] != null, "the sign-in by a received link");
+            app.WaitUntil(() => (long?)app.ReadJson("preferences.json")["migration_version"] == 1, "the migration of the new user");
             app.ChangeJson("auth.json", x => x.Remove("current_uid"));
             app.Host.Stop();
 

@@ -91,7 +91,7 @@ namespace Belnono.Tests
             {
                 Assert.Equal(SignInMethod.MagicLink, EnterEmail(app, "dora@acme.com").SignInMethod);
                 app.WaitUntil(() => app.Outbox("signin-link").Length == 1, "the link sent by itself");
-                Assert.Contains("We sent you a sign-in link. Open it on this device.", app.Host.Texts());
+                app.WaitUntil(() => app.Host.Texts().Contains("We sent you a sign-in link. Open it on this device."), "the link view");
                 System.Threading.Thread.Sleep(300);
                 Assert.Single(app.Outbox("signin-link"));
 
@@ -107,7 +107,7 @@ namespace Belnono.Tests
             using (var app = StartOnSignIn())
             {
                 Assert.Equal(SignInMethod.Register, EnterEmail(app, "fay@acme.com").SignInMethod);
-                Assert.Contains("Register with a password", app.Host.Texts());
+                app.WaitUntil(() => app.Host.Texts().Contains("Register with a password"), "the register view");
                 app.Host.Press("Send sign-in link");
                 app.WaitUntil(() => app.Outbox("signin-link").Length == 1, "the link");
 
