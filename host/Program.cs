@@ -55,19 +55,6 @@ namespace Belnono.Host
                 case "show":
                     Console.WriteLine($"shows: {string.Join(" | ", host.Texts())}");
                     break;
-                case "vm":
-                    var vm = host.OnMain(() => host.CurrentPage.BindingContext);
-                    foreach (var p in vm.GetType().GetProperties())
-                    {
-                        Console.WriteLine($"  {p.Name} = {p.GetValue(vm)}");
-                    }
-                    break;
-                case "tree":
-                    foreach (var e in host.Elements())
-                    {
-                        Console.WriteLine($"  {e.GetType().Name} {(e as Xamarin.Forms.VisualElement)?.IsVisible} {(e as Xamarin.Forms.Button)?.Text}");
-                    }
-                    break;
                 case "wait":
                     System.Threading.Thread.Sleep(int.Parse(argument ?? "500"));
                     break;
