@@ -12,6 +12,7 @@ namespace Belnono.UI.Common.Services.Logging
     /// </summary>
     public static class LogOutputService
     {
+        static readonly object _lock = new object();
         static string _folder;
 
         public static IDisposable Start(string folder)
@@ -23,7 +24,7 @@ namespace Belnono.UI.Common.Services.Logging
         static void Write(LogEntry entry)
         {
             var path = Path.Combine(_folder, $"log-{entry.Timestamp:yyyy-MM-dd}.txt");
-            lock (_folder)
+            lock (_lock)
             {
                 File.AppendAllText(path, entry + Environment.NewLine);
             }
