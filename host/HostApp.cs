@@ -295,7 +295,7 @@ namespace Belnono.Host
         public void ReceiveLink(string link) => ((FirebaseDynamicLinksImplementation)CrossFirebaseDynamicLinks.Current).Receive(link);
 
         public void TapNotification(IDictionary<string, string> data) =>
-            ((FirebaseCloudMessagingImplementation)CrossFirebaseCloudMessaging.Current).OnNotificationTapped(new FCMNotification(null, null, data));
+            ((FirebaseCloudMessagingImplementation)CrossFirebaseCloudMessaging.Current).OnNotificationTapped(new FCMNotification(data));
 
         /// <summary>
         /// What a renderer does when it shows a page: alerts and prompts are sent from then on.

@@ -16,7 +16,6 @@ namespace FFImageLoading.Work
 {
     public interface ITransformation
     {
-        string Key { get; }
     }
 }
 
@@ -40,8 +39,6 @@ namespace FFImageLoading.Transformations
         public int A { get; }
 
         public bool EnableSolidColor { get; set; }
-
-        public string Key => $"TintTransformation,R={R},G={G},B={B},A={A},Solid={EnableSolidColor}";
     }
 }
 

@@ -22,9 +22,6 @@ namespace Lottie.Forms
         public static readonly BindableProperty IsAnimatingProperty =
             BindableProperty.Create(nameof(IsAnimating), typeof(bool), typeof(AnimationView), false);
 
-        public static readonly BindableProperty ProgressProperty =
-            BindableProperty.Create(nameof(Progress), typeof(float), typeof(AnimationView), 0f);
-
         public string ImageAssetsFolder { get; set; }
 
         public object Animation { get; set; }
@@ -41,20 +38,10 @@ namespace Lottie.Forms
             private set => SetValue(IsAnimatingProperty, value);
         }
 
-        public float Progress
-        {
-            get => (float)GetValue(ProgressProperty);
-            private set => SetValue(ProgressProperty, value);
-        }
-
         /// <summary>
-        /// Plays from the first to the second progress; an empty range only moves to it.
+        /// Plays from the first to the second progress; an empty range plays nothing.
         /// </summary>
-        public void PlayMinAndMaxProgress(float minProgress, float maxProgress)
-        {
-            Progress = minProgress;
-            IsAnimating = maxProgress > minProgress;
-        }
+        public void PlayMinAndMaxProgress(float minProgress, float maxProgress) => IsAnimating = maxProgress > minProgress;
 
         public void StopAnimation() => IsAnimating = false;
     }

@@ -11,18 +11,12 @@ namespace Plugin.Connectivity.Abstractions
     public enum ConnectionType
     {
         Cellular,
-        WiFi,
-        Desktop,
-        Wimax,
-        Other,
-        Bluetooth
+        WiFi
     }
 
     public class ConnectivityTypeChangedEventArgs : EventArgs
     {
         public ConnectivityTypeChangedEventArgs(IEnumerable<ConnectionType> connectionTypes) => ConnectionTypes = connectionTypes;
-
-        public bool IsConnected => ConnectionTypes.Any();
 
         public IEnumerable<ConnectionType> ConnectionTypes { get; }
     }

@@ -24,15 +24,11 @@ namespace Plugin.Firebase.Auth
         public string Url { get; set; }
         public bool HandleCodeInApp { get; set; }
         public string IOSBundleId { get; set; }
-        public string AndroidPackageName { get; private set; }
-        public bool AndroidInstallIfNotAvailable { get; private set; }
-        public string AndroidMinimumVersion { get; private set; }
-
+        /// <summary>
+        /// The link opens the app running here; there is no store to install it from.
+        /// </summary>
         public void SetAndroidPackageName(string packageName, bool installIfNotAvailable, string minimumVersion)
         {
-            AndroidPackageName = packageName;
-            AndroidInstallIfNotAvailable = installIfNotAvailable;
-            AndroidMinimumVersion = minimumVersion;
         }
     }
 

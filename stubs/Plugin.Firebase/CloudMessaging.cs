@@ -13,15 +13,8 @@ namespace Plugin.Firebase.CloudMessaging
 {
     public sealed class FCMNotification
     {
-        public FCMNotification(string title, string body, IDictionary<string, string> data)
-        {
-            Title = title;
-            Body = body;
-            Data = data;
-        }
+        public FCMNotification(IDictionary<string, string> data) => Data = data;
 
-        public string Title { get; }
-        public string Body { get; }
         public IDictionary<string, string> Data { get; }
     }
 

@@ -14,14 +14,12 @@ namespace Plugin.Firebase.RemoteConfig
 {
     public sealed class RemoteConfigSettings
     {
-        public RemoteConfigSettings(TimeSpan minimumFetchInterval, TimeSpan? fetchTimeout)
-        {
-            MinimumFetchInterval = minimumFetchInterval;
-            FetchTimeout = fetchTimeout;
-        }
+        /// <summary>
+        /// Nothing here takes long enough to time out, so the timeout is not kept.
+        /// </summary>
+        public RemoteConfigSettings(TimeSpan minimumFetchInterval, TimeSpan? fetchTimeout) => MinimumFetchInterval = minimumFetchInterval;
 
         public TimeSpan MinimumFetchInterval { get; }
-        public TimeSpan? FetchTimeout { get; }
     }
 
     public interface IFirebaseRemoteConfig

@@ -11,15 +11,12 @@ namespace Plugin.Firebase.Storage
 {
     public enum StorageTaskStatus
     {
-        Progress,
-        Success,
-        Failure
+        Progress
     }
 
     public interface IStorageTaskSnapshot
     {
         long TransferredUnitCount { get; }
-        long TotalUnitCount { get; }
         double TransferredFraction { get; }
     }
 
@@ -98,32 +95,21 @@ namespace Plugin.Firebase.Storage
 
         async Task Transfer()
         {
-            try
+            Directory.CreateDirectory(Path.GetDirectoryName(_target));
+            using var source = _openSource();
+            using var target = File.Create(_target);
+            var total = source.CanSeek ? source.Length : -1;
+            var buffer = new byte[ChunkSize];
+            long transferred = 0;
+            int read;
+            while ((read = await source.ReadAsync(buffer, 0, buffer.Length)) > 0)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(_target));
-                using var source = _openSource();
-                using var target = File.Create(_target);
-                var total = source.CanSeek ? source.Length : -1;
-                var buffer = new byte[ChunkSize];
-                long transferred = 0;
-                int read;
-                while ((read = await source.ReadAsync(buffer, 0, buffer.Length)) > 0)
-                {
-                    await target.WriteAsync(buffer, 0, read);
-                    transferred += read;
-                    Notify(StorageTaskStatus.Progress, new Snapshot(transferred, total));
-                }
-                Notify(StorageTaskStatus.Success, new Snapshot(transferred, transferred));
-            }
-            catch (Exception)
-            {
-                Notify(StorageTaskStatus.Failure, new Snapshot(0, 0));
-                throw;
+                await target.WriteAsync(buffer, 0, read);
+                transferred += read;
+                var snapshot = new Snapshot(transferred, total);
+                _observers.FindAll(x => x.status == StorageTaskStatus.Progress).ForEach(x => x.observer(snapshot));
             }
         }
-
-        void Notify(StorageTaskStatus status, IStorageTaskSnapshot snapshot) =>
-            _observers.FindAll(x => x.status == status).ForEach(x => x.observer(snapshot));
 
         sealed class Snapshot : IStorageTaskSnapshot
         {

@@ -51,14 +51,12 @@ namespace Xamarin.Essentials
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double height, double density)
         {
-            Width = width;
             Height = height;
             Density = density;
         }
 
-        public double Width { get; }
         public double Height { get; }
         public double Density { get; }
     }
@@ -76,7 +74,7 @@ namespace Xamarin.Essentials
                 var parts = (Environment.GetEnvironmentVariable("BELNONO_DISPLAY") ?? "1080x1920@1").Split('x', '@')
                                                                                                    .Select(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture))
                                                                                                    .ToArray();
-                return new DisplayInfo(parts[0], parts[1], parts[2]);
+                return new DisplayInfo(parts[1], parts[2]);
             }
         }
     }
