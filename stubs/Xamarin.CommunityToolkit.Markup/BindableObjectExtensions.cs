@@ -62,11 +62,10 @@ namespace Xamarin.CommunityToolkit.Markup
                                                 BindableProperty targetProperty,
                                                 string path = BindingContextPath,
                                                 BindingMode mode = BindingMode.Default,
-                                                IValueConverter converter = null,
-                                                object source = null)
+                                                IValueConverter converter = null)
             where TBindable : BindableObject
         {
-            bindable.SetBinding(targetProperty, new Binding(path, mode, converter, source: source));
+            bindable.SetBinding(targetProperty, new Binding(path, mode, converter));
             return bindable;
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for the ReactiveUI.Fody package's helpers (not served by any registry).
 using System;
 using System.Linq.Expressions;
-using System.Reactive.Concurrency;
 using System.Reflection;
 
 namespace ReactiveUI.Fody.Helpers
@@ -15,9 +14,7 @@ namespace ReactiveUI.Fody.Helpers
         public static ObservableAsPropertyHelper<TRet> ToPropertyEx<TObj, TRet>(this IObservable<TRet> item,
                                                                                TObj source,
                                                                                Expression<Func<TObj, TRet>> property,
-                                                                               TRet initialValue = default,
-                                                                               bool deferSubscription = false,
-                                                                               IScheduler scheduler = null)
+                                                                               TRet initialValue = default)
             where TObj : ReactiveObject
         {
             var name = ((MemberExpression)property.Body).Member.Name;
@@ -30,9 +27,7 @@ namespace ReactiveUI.Fody.Helpers
                                                             field.SetValue(source, x);
                                                             source.RaisePropertyChanged(name);
                                                         },
-                                                        initialValue,
-                                                        deferSubscription,
-                                                        scheduler);
+                                                        initialValue);
         }
     }
 }
