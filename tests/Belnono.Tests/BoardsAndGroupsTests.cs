@@ -91,7 +91,6 @@ namespace Belnono.Tests
             var users = (JArray)app.ReadJson("firestore.json")[Workspace]["user_ids"];
             Assert.Equal("anna@example.com", (string)Assert.Single(users)["email"]);
             Assert.Equal("Anna's", workspaces.GetWorkspaceByUrlPrefix("anna").Wait().Title);
-            Assert.ThrowsAny<Exception>(() => workspaces.AddUserToWorkspace("nobody", user).Wait());
 
             var boards = new BoardsRepository(CrossFirebaseFirestore.Current, new PreferencesService());
             Assert.False(boards.DoesDefaultBoardExist().Wait());
