@@ -65,8 +65,6 @@ namespace Belnono.Host
 
         public Shell Shell => (Shell)App.MainPage;
 
-        public HostCompositionRoot Root { get; private set; }
-
         /// <summary>
         /// Starts the app on the data folder, opened with the link when one is given.
         /// </summary>
@@ -91,9 +89,9 @@ namespace Belnono.Host
             MessagingCenter.Subscribe<Page, PromptArguments>(host, Page.PromptSignalName, (_, x) =>
                 host.Show(new Dialog("prompt", x.Title, x.Message, new[] { x.Accept, x.Cancel }, x.SetResult)));
             ((FirebaseDynamicLinksImplementation)CrossFirebaseDynamicLinks.Current).OpenWith(link);
-            host.Root = new HostCompositionRoot();
-            ViewModelResolver.Initialize(host.Root);
-            Schedulers.Initialize(host.Root.ResolveSchedulerService());
+            var root = new HostCompositionRoot();
+            ViewModelResolver.Initialize(root);
+            Schedulers.Initialize(root.ResolveSchedulerService());
             host.OnMain(() =>
             {
                 host.App = new App();
