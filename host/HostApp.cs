@@ -127,14 +127,14 @@ namespace Belnono.Host
         /// <summary>
         /// The page on top: the last modal page, else the shell's current page.
         /// </summary>
-        public Page CurrentPage => OnMain(() => Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage);
+        public Page CurrentPage => OnMain(CurrentPageOnMain);
 
         /// <summary>
         /// Sends disappearing and appearing when the page on top changed, and prints it.
         /// </summary>
         public void ShowCurrentPage()
         {
-            var page = Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage;
+            var page = CurrentPageOnMain();
             if (page == _shownPage)
             {
                 return;
@@ -182,7 +182,12 @@ namespace Belnono.Host
         /// <summary>
         /// Every element of the page on top, the page first.
         /// </summary>
-        public IEnumerable<Element> Elements() => OnMain(() => Descendants(CurrentPageOnMain()).ToList());
+        public IEnumerable<Element> Elements() => Elements(CurrentPage);
+
+        /// <summary>
+        /// Every element of this one, itself first.
+        /// </summary>
+        public IEnumerable<Element> Elements(Element root) => OnMain(() => Descendants(root).ToList());
 
         Page CurrentPageOnMain() => Shell.Navigation.ModalStack.LastOrDefault() ?? Shell.CurrentPage;
 

@@ -90,9 +90,9 @@ namespace Belnono.Tests
             });
             var items = drawer.Children.OfType<CascadeDrawerItem>().Reverse().ToList();
             Assert.Equal(2, items.Count);
-            Assert.Contains(Descendants(items[0]), x => x is Label l && l.Text == "Boards");
-            Assert.Contains(Descendants(items[0]), x => x == content);
-            Assert.Contains(Descendants(items[1]), x => x is Label l && l.Text == "Groups");
+            Assert.Contains(app.Host.Elements(items[0]), x => x is Label l && l.Text == "Boards");
+            Assert.Contains(app.Host.Elements(items[0]), x => x == content);
+            Assert.Contains(app.Host.Elements(items[1]), x => x is Label l && l.Text == "Groups");
 
             Assert.True(app.Host.OnMain(() => drawer.ShowAsync()).Wait(TestApp.Timeout));
             Assert.True(app.Host.OnMain(() => items[1].CloseAsync()).Wait(TestApp.Timeout));
@@ -102,9 +102,6 @@ namespace Belnono.Tests
             Assert.Equal(Color.Transparent, drawer.BackgroundColor);
             app.Host.OnMain(() => drawer.Dispose());
         }
-
-        static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         [Fact]
         public void TheTemplateSelectorAndTheEffectPropertiesDoWhatTheySay()
