@@ -18,7 +18,7 @@ namespace Belnono.Tests
 
             app.WaitUntil(() => app.Host.Texts().Contains("Anna Berg"), "the user's name");
             Assert.DoesNotContain("Sign in", app.Host.Texts());
-            Assert.Contains("silent", app.ReadJson("messaging.json")["topics"].Values<string>());
+            app.WaitUntil(() => app.ReadJson("messaging.json")["topics"]?.Values<string>().Contains("silent") == true, "the topic subscription");
             app.WaitUntil(() => app.ReadJson("firestore.json")["users/u1"]["fcm_tokens"] != null, "the FCM token registered");
         }
 

@@ -110,6 +110,7 @@ namespace Belnono.Tests
                 app.WaitUntil(() => app.Host.Texts().Contains("Register with a password"), "the register view");
                 app.Host.Press("Send sign-in link");
                 app.WaitUntil(() => app.Outbox("signin-link").Length == 1, "the link");
+                app.WaitUntil(() => app.Host.Texts().Contains("We sent you a sign-in link. Open it on this device."), "the link view");
 
                 app.Host.Press("close");
                 app.WaitForPage<DashboardPage>();
