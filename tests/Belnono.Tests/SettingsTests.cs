@@ -84,7 +84,7 @@ namespace Belnono.Tests
             app.WaitUntil(() => app.Outbox("mail").Length == 1, "the feedback mail");
             var mail = app.Outbox("mail").Single();
             Assert.StartsWith("To: feedback@belnono.app\nSubject: Feedback\nFormat: PlainText", mail);
-            Assert.Contains($"Version: {version}", mail);
+            Assert.Contains($"--\n{version}\nDevice: ", mail);
             Assert.Contains($"Device: {Xamarin.Essentials.DeviceInfo.Model}", mail);
             Assert.Contains("Connection: WiFi", mail);
 
