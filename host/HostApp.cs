@@ -225,13 +225,15 @@ namespace Belnono.Host
 
         /// <summary>
         /// Presses the first visible button with this text, or icon button with this icon, once
-        /// it is enabled (a command's state reaches its button through the main thread).
+        /// it is enabled (a command's state reaches its button through the main thread); else
+        /// taps the first visible label with this text.
         /// </summary>
         public void Press(string textOrIcon)
         {
             Element Find() => Descendants(CurrentPageOnMain()).FirstOrDefault(x => (x is Button b && b.Text == textOrIcon || x is IconButton i && i.Icon == textOrIcon) &&
-                                                                                   IsShown(x));
-            bool IsEnabled(Element x) => x is Button button ? button.IsEnabled : ((IconButton)x).Command?.CanExecute(null) ?? true;
+                                                                                   IsShown(x))
+                              ?? Descendants(CurrentPageOnMain()).FirstOrDefault(x => x is Label label && label.Text == textOrIcon && IsShown(x));
+            bool IsEnabled(Element x) => x is Button button ? button.IsEnabled : (x as IconButton)?.Command?.CanExecute(null) ?? true;
             Element element = null;
             try
             {
@@ -247,12 +249,61 @@ namespace Belnono.Host
                 {
                     ((IButtonController)button).SendClicked();
                 }
+                else if (element is IconButton iconButton)
+                {
+                    IconButton.Execute(iconButton.Command);
+                }
                 else
                 {
-                    IconButton.Execute(((IconButton)element).Command);
+                    Tap((Label)element);
                 }
             });
         }
+
+        /// <summary>
+        /// Taps the label as a screen would: its own tap gesture, else the selection of the item
+        /// it shows, else the button beneath it in the same layout.
+        /// </summary>
+        static void Tap(Label label)
+        {
+            if (label.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer gesture)
+            {
+                gesture.SendTapped(label);
+                return;
+            }
+            var itemView = (Element)label;
+            while (itemView != null && !(itemView.Parent is ItemsView))
+            {
+                itemView = itemView.Parent;
+            }
+            if (itemView?.Parent is SelectableItemsView itemsView && itemsView.SelectionMode != SelectionMode.None)
+            {
+                itemsView.SelectedItem = itemView.BindingContext;
+                return;
+            }
+            var button = Beside<Button>(label).FirstOrDefault() ?? throw new ArgumentException($"Nothing to tap at {label.Text}");
+            ((IButtonController)button).SendClicked();
+        }
+
+        /// <summary>
+        /// Flips the visible switch in the same layout as the visible label with this text.
+        /// </summary>
+        public void Toggle(string text) => OnMain(() =>
+        {
+            var toggle = Descendants(CurrentPageOnMain()).OfType<Label>()
+                                                         .Where(x => x.Text == text && IsShown(x))
+                                                         .SelectMany(Beside<Switch>)
+                                                         .FirstOrDefault(IsShown)
+                         ?? throw new ArgumentException($"No switch beside {text} on {CurrentPageOnMain().GetType().Name}");
+            toggle.IsToggled = !toggle.IsToggled;
+        });
+
+        /// <summary>
+        /// The back button as the platform sends it: the page on top handles it, else the shell pops.
+        /// </summary>
+        public void Back() => OnMain(() => Shell.SendBackButtonPressed());
+
+        static IEnumerable<T> Beside<T>(View view) => (view.Parent as Layout<View>)?.Children.OfType<T>() ?? Enumerable.Empty<T>();
 
         /// <summary>
         /// Types the text into the visible entry with this placeholder.

@@ -6,7 +6,8 @@ namespace Belnono.Host
 {
     /// <summary>
     /// Starts the app with the link it was opened with (first argument), then takes commands, one
-    /// a line: press TEXT, enter PLACEHOLDER=TEXT, answer [TEXT], link URL, tap PATH, show, quit.
+    /// a line: press TEXT, toggle TEXT, back, enter PLACEHOLDER=TEXT, answer [TEXT], link URL, tap PATH,
+    /// show, quit.
     /// </summary>
     public static class Program
     {
@@ -35,6 +36,12 @@ namespace Belnono.Host
             {
                 case "press":
                     host.Press(argument);
+                    break;
+                case "toggle":
+                    host.Toggle(argument);
+                    break;
+                case "back":
+                    host.Back();
                     break;
                 case "enter":
                     var parts = argument.Split('=', 2);
