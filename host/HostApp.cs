@@ -306,14 +306,22 @@ namespace Belnono.Host
         static IEnumerable<T> Beside<T>(View view) => (view.Parent as Layout<View>)?.Children.OfType<T>() ?? Enumerable.Empty<T>();
 
         /// <summary>
-        /// Types the text into the visible entry with this placeholder.
+        /// Types the text into the visible entry with this placeholder, once it shows.
         /// </summary>
-        public void Enter(string placeholder, string text) => OnMain(() =>
+        public void Enter(string placeholder, string text)
         {
-            var entry = Descendants(CurrentPageOnMain()).OfType<Entry>().FirstOrDefault(x => x.Placeholder == placeholder && IsShown(x))
-                        ?? throw new ArgumentException($"No entry {placeholder} on {CurrentPageOnMain().GetType().Name}");
-            entry.Text = text;
-        });
+            Entry entry = null;
+            try
+            {
+                WaitUntil(() => (entry = Descendants(CurrentPageOnMain()).OfType<Entry>().FirstOrDefault(x => x.Placeholder == placeholder && IsShown(x))) != null,
+                          TimeSpan.FromSeconds(2), placeholder);
+            }
+            catch (TimeoutException)
+            {
+                throw new ArgumentException($"No entry {placeholder} on {CurrentPage.GetType().Name}");
+            }
+            OnMain(() => entry.Text = text);
+        }
 
         /// <summary>
         /// The texts of the visible labels and buttons of the page on top.

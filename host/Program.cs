@@ -48,10 +48,7 @@ namespace Belnono.Host
                     host.Enter(parts[0], parts[1]);
                     break;
                 case "answer":
-                    if (host.TryTakeDialog(out var dialog))
-                    {
-                        dialog.Answer(argument);
-                    }
+                    host.NextDialog(TimeSpan.FromSeconds(2)).Answer(argument);
                     break;
                 case "link":
                     host.ReceiveLink(argument);
