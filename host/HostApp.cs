@@ -224,6 +224,11 @@ namespace Belnono.Host
         }
 
         /// <summary>
+        /// How long a command waits for the button, entry or dialog it acts on.
+        /// </summary>
+        public static readonly TimeSpan CommandTimeout = TimeSpan.FromSeconds(2);
+
+        /// <summary>
         /// Presses the first visible button with this text, or icon button with this icon, once
         /// it is enabled (a command's state reaches its button through the main thread); else
         /// taps the first visible label with this text.
@@ -237,7 +242,7 @@ namespace Belnono.Host
             Element element = null;
             try
             {
-                WaitUntil(() => (element = Find()) != null && IsEnabled(element), TimeSpan.FromSeconds(2), textOrIcon);
+                WaitUntil(() => (element = Find()) != null && IsEnabled(element), CommandTimeout, textOrIcon);
             }
             catch (TimeoutException)
             {
@@ -314,7 +319,7 @@ namespace Belnono.Host
             try
             {
                 WaitUntil(() => (entry = Descendants(CurrentPageOnMain()).OfType<Entry>().FirstOrDefault(x => x.Placeholder == placeholder && IsShown(x))) != null,
-                          TimeSpan.FromSeconds(2), placeholder);
+                          CommandTimeout, placeholder);
             }
             catch (TimeoutException)
             {

@@ -48,7 +48,7 @@ namespace Belnono.Host
                     host.Enter(parts[0], parts[1]);
                     break;
                 case "answer":
-                    host.NextDialog(TimeSpan.FromSeconds(2)).Answer(argument);
+                    host.NextDialog(HostApp.CommandTimeout).Answer(argument);
                     break;
                 case "link":
                     host.ReceiveLink(argument);
