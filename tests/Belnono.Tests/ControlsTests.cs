@@ -42,6 +42,18 @@ namespace Belnono.Tests
             Assert.Null(list.SelectedItem);
             app.Host.OnMain(() => speakers.SelectedItem = "20");
             Assert.Equal(19, speakers.SelectedIndex);
+            app.Host.OnMain(() => speakers.ItemsSource = new[] { "5", "20" });
+            Assert.Equal(0, speakers.SelectedIndex);
+
+            var other = app.Host.OnMain(() => new DropdownView { Placeholder = "Other" });
+            app.Host.OnMain(() =>
+            {
+                var entry = ((IElementController)other).LogicalChildren.OfType<Entry>().Single();
+                entry.Text = "Talk";
+                entry.SendCompleted();
+            });
+            Assert.Equal(new[] { "Talk" }, other.ItemsSource);
+            Assert.Equal("Talk", other.SelectedItem);
         }
 
         [Fact]
@@ -69,6 +81,8 @@ namespace Belnono.Tests
             Assert.Equal(Color.Black, icon.TintColor);
             Assert.Single(icon.Transformations);
             Assert.Equal(1, runs);
+            app.Host.OnMain(() => button.Icon = null);
+            Assert.Null(icon.Icon);
 
             app.Host.OnMain(() => button.Command = new Command(() => runs++, () => false));
             app.Host.OnMain(() => touch.OnTouchBegan());
@@ -118,7 +132,7 @@ namespace Belnono.Tests
             Assert.True(view.GetIsTransparentWebView());
             Assert.Single(view.Effects.OfType<TransparentWebViewEffect>());
             app.Host.OnMain(() => view.SetHasMixedCaps(true));
-            Assert.True(view.HasMixedCaps());
+            Assert.True(view.GetHasMixedCaps());
             app.Host.OnMain(() => view.SetIsTransparentWebView(false));
             Assert.Empty(view.Effects.OfType<TransparentWebViewEffect>());
             Assert.Single(view.Effects.OfType<HasMixedCapsEffect>());

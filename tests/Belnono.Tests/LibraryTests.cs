@@ -138,8 +138,10 @@ namespace Belnono.Tests
             Assert.Contains("Anna Berg", texts);
             Assert.Contains("budget, plan", texts);
             Assert.Contains("Anna, Bo", texts);
-            var transcript = app.Host.OnMain(() => app.Host.Elements().OfType<ContentBlocksView>().Single().FormattedText.ToString());
-            Assert.Equal("01:02:05\nAnna: Hello\n\n", transcript);
+            var blocks = app.Host.OnMain(() => app.Host.Elements().OfType<ContentBlocksView>().Single());
+            Assert.Equal("01:02:05\nAnna: Hello\n\n", app.Host.OnMain(() => blocks.FormattedText.ToString()));
+            app.Host.OnMain(() => blocks.Source = null);
+            Assert.Empty(blocks.FormattedText.Spans);
             Assert.Equal("http://127.0.0.1/hero.png", app.Host.OnMain(() => app.Host.Elements().OfType<FFImageLoading.Forms.CachedImage>().Single(x => !(x is FFImageLoading.Svg.Forms.SvgCachedImage)).Source.ToString().Replace("Uri: ", "")));
 
             app.Host.Press("share");

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Belnono.UI.Features.Dashboard.Views;
 using Belnono.UI.Features.Record.Views;
 using Belnono.UI.Features.Web.ViewModels;
@@ -43,6 +45,11 @@ namespace Belnono.Tests
             app.Host.ReceiveLink("record");
             System.Threading.Thread.Sleep(500);
             Assert.IsType<DashboardPage>(app.Host.CurrentPage);
+
+            app.Host.ReceiveLink("nowhere");
+            app.WaitUntil(() => Directory.GetFiles(Path.Combine(app.Data, "logs")).Any(x => File.ReadAllText(x).Contains("route for: nowhere")), "the failed route");
+            app.Host.ReceiveLink("record");
+            app.WaitForPage<RecordPage>();
         }
 
         [Fact]

@@ -1,10 +1,12 @@
 using System.IO;
 using System.Linq;
+using Belnono.UI.Common.Services.Analytics;
 using Belnono.UI.Features.Dashboard.Views;
 using Belnono.UI.Features.Settings.ViewModels;
 using Belnono.UI.Features.Settings.Views;
 using Belnono.UI.Features.Web.ViewModels;
 using Belnono.UI.Features.Web.Views;
+using Plugin.Firebase.Analytics;
 using Xamarin.Forms;
 using Xunit;
 
@@ -62,6 +64,11 @@ namespace Belnono.Tests
             Assert.True(app.Host.OnMain(() => analyticsSwitch.IsToggled));
 
             app.WaitUntil(() => File.Exists(Path.Combine(app.Data, "analytics.log")), "the tracked tap on settings");
+            var analytics = new AnalyticsService(true);
+            new FirebaseAnalyticsTracker(analytics, CrossFirebaseAnalytics.Current);
+            analytics.TrackEvent(AnalyticsEvent.AsBeginTimed("timed_upload"));
+            analytics.TrackEvent(AnalyticsEvent.AsEndTimed("timed_upload"));
+            Assert.Contains(" timed_upload elapsedTime=", File.ReadAllText(Path.Combine(app.Data, "analytics.log")));
             app.Host.OnMain(() => analyticsSwitch.IsToggled = false);
             Assert.False((bool)app.ReadJson("preferences.json")["is_analytics_enabled"]);
             Assert.False((bool)app.ReadJson("analytics.json")["collection_enabled"]);

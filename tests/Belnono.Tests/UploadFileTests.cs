@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reflection;
+using Belnono.UI.Common.Services.Upload;
 using Belnono.UI.Features.Account.Views;
 using Belnono.UI.Features.Dashboard.Views;
 using Belnono.UI.Features.Sessions.ViewModels;
@@ -75,6 +78,15 @@ namespace Belnono.Tests
             Assert.Equal(300_000, new FileInfo(stored).Length);
             app.WaitUntil(() => app.Host.Texts().Contains("Uploaded. The transcription starts soon."), "the uploaded label");
             Assert.Contains(texts.ToList(), x => x != null && x.StartsWith("Uploading:") && x != "Uploading: 0 %");
+
+            var uploads = (IUploadService)typeof(SessionDetailViewModel).GetField("_uploadService", BindingFlags.NonPublic | BindingFlags.Instance)
+                                                                        .GetValue(app.ViewModel<SessionDetailViewModel>());
+            var first = uploads.StartUpload("again", MakeFile(app, "a.wav", 10));
+            var second = uploads.StartUpload("again", MakeFile(app, "b.m4a", 10));
+            first.Wait();
+            Assert.True(uploads.IsJobRunning("again"));
+            second.Wait();
+            Assert.False(uploads.IsJobRunning("again"));
         }
 
         [Fact]

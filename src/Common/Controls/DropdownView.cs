@@ -184,7 +184,7 @@ namespace Belnono.UI.Common.Controls
 
                 // Replacing ItemsSource rebuilds the list and height and resets the selection to
                 // the first item, so the new text is selected afterwards.
-                ItemsSource = itemsSource.Append(_entry.Text);
+                ItemsSource = (itemsSource ?? Enumerable.Empty<string>()).Append(_entry.Text);
                 SelectItem(_entry.Text);
 
                 _entry.Text = null;
@@ -287,7 +287,7 @@ namespace Belnono.UI.Common.Controls
                 typeof(DropdownView),
                 null,
                 BindingMode.OneWay,
-                propertyChanging: (bindable, oldValue, newValue) =>
+                propertyChanged: (bindable, oldValue, newValue) =>
                 {
                     var dropdown = (DropdownView)bindable;
 

@@ -118,7 +118,7 @@ namespace Belnono.UI.Common.Controls
             propertyChanged: (bindable, oldValue, newValue) =>
             {
                 IconButton iconButton = (IconButton)bindable;
-                iconButton.IconView.Icon = newValue.ToString();
+                iconButton.IconView.Icon = newValue?.ToString();
             });
         
         public static readonly BindableProperty TintColorBaseProperty = BindableProperty.Create(

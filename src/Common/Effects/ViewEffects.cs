@@ -55,11 +55,7 @@ namespace Belnono.UI.Common.Effects
                 OnHasMixedCapsChanged
             );
 
-        /// <summary>
-        /// Getter lacks the usual "Get" prefix, so XAML cannot find it by convention for the
-        /// HasMixedCaps attached name.
-        /// </summary>
-        public static bool HasMixedCaps(this BindableObject view)
+        public static bool GetHasMixedCaps(this BindableObject view)
         => (bool)view.GetValue(HasMixedCapsProperty);
 
         public static void SetHasMixedCaps(this BindableObject view, bool value)

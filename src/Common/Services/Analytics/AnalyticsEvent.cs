@@ -15,7 +15,7 @@ namespace Belnono.UI.Common.Services.Analytics
 
         internal static AnalyticsEvent AsBeginTimed(string name, IDictionary<string, object> parameters = null)
         {
-            return new AnalyticsEvent(name, AnalyticsEventType.BeginTimed, parameters);
+            return new AnalyticsEvent(name, AnalyticsEventType.BeginTimed, parameters ?? new Dictionary<string, object>());
         }
 
         /// <summary>

@@ -49,11 +49,13 @@ namespace Belnono.UI.Common.Services.Upload
 
         private IObservable<Unit> StartUpload(string id)
         {
-            // Finally removes the id on completion, error or disposal. After that, GetDownloadUrl
-            // and GetProgressFractions throw.
-            return _jobsDict[id].Start().Finally(() =>
+            // Finally removes this job's entry on completion, error or disposal; a later start with
+            // the same id has put its own job there. After that, GetDownloadUrl and
+            // GetProgressFractions throw.
+            var job = _jobsDict[id];
+            return job.Start().Finally(() =>
             {
-                _jobsDict.Remove(id);
+                _jobsDict.Remove(new KeyValuePair<string, UploadJob>(id, job));
             });
         }
 

@@ -31,14 +31,14 @@ namespace Belnono.UI.Features.Sessions.Views
         }
 
         /// <summary>
-        /// A null source throws here; every new value rebuilds the whole text instead of patching
+        /// A null source shows no text; every new value rebuilds the whole text instead of patching
         /// spans.
         /// </summary>
         private void SetSource(IEnumerable<ContentBlock> source)
         {
             var formattedString = new FormattedString();
             // ToArray materializes the spans once so the source is enumerated a single time.
-            formattedString.Spans.AddRange(source.SelectMany(GetContentBlockSpans).ToArray());
+            formattedString.Spans.AddRange((source ?? Enumerable.Empty<ContentBlock>()).SelectMany(GetContentBlockSpans).ToArray());
             FormattedText = formattedString;
         }
 
