@@ -113,7 +113,7 @@ namespace Belnono.UI.Common.Controls
         public static readonly BindableProperty IconProperty = BindableProperty.Create(
             nameof(Icon),
             typeof(String),
-            typeof(String), "",
+            typeof(IconButton), "",
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
@@ -124,7 +124,7 @@ namespace Belnono.UI.Common.Controls
         public static readonly BindableProperty TintColorBaseProperty = BindableProperty.Create(
             nameof(TintColorBase),
             typeof(Color),
-            typeof(Color), Color.Black,
+            typeof(IconButton), Color.Black,
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
@@ -141,14 +141,14 @@ namespace Belnono.UI.Common.Controls
         public static readonly BindableProperty TintColorPressedProperty = BindableProperty.Create(
             nameof(TintColorPressed),
             typeof(Color),
-            typeof(Color), Color.Black,
+            typeof(IconButton), Color.Black,
             defaultBindingMode: BindingMode.OneWay
             );
 
         public static readonly BindableProperty IconSizeProperty = BindableProperty.Create(
             nameof(IconSize),
             typeof(Double),
-            typeof(Double), 20d,
+            typeof(IconButton), 20d,
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
@@ -164,7 +164,7 @@ namespace Belnono.UI.Common.Controls
         public static readonly BindableProperty IconPaddingProperty = BindableProperty.Create(
             nameof(IconPadding),
             typeof(Thickness),
-            typeof(Thickness),
+            typeof(IconButton),
             default(Thickness),
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: (bindable, oldValue, newValue) =>

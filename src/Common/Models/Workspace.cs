@@ -32,7 +32,7 @@ namespace Belnono.UI.Common.Models
         
         public Workspace WithId(string id) => new Workspace(id, Title, Users);
         
-        public override int GetHashCode() => (Id, Title, Users).GetHashCode();
+        public override int GetHashCode() => (Id, Title, Users?.Count).GetHashCode();
 
         /// <summary>
         /// Users are compared element by element through SequenceEqualSafe, not by list reference.

@@ -61,8 +61,8 @@ namespace Belnono.UI.Common.Services.Analytics
         }
 
         /// <summary>
-        /// Parameters are compared by content through DictionaryEquals, but the hash uses the
-        /// dictionary's reference hash, so equal events may hash differently.
+        /// Parameters are compared by content through DictionaryEquals, so the hash takes only
+        /// their count.
         /// </summary>
         bool Equals(AnalyticsEvent other)
         {
@@ -79,7 +79,7 @@ namespace Belnono.UI.Common.Services.Analytics
                 var hashCode = Name != null ? Name.GetHashCode() : 0;
                 // 397 is an odd prime multiplier that spreads the combined field hashes.
                 hashCode = (hashCode * 397) ^ (int) Type;
-                hashCode = (hashCode * 397) ^ (Parameters != null ? Parameters.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (Parameters?.Count ?? 0);
                 return hashCode;
             }
         }

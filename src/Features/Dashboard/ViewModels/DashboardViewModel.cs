@@ -175,7 +175,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
         IObservable<Unit> HandleNavigateToRecordPage() =>
             _authService.IsSignedInTicks
                 .FirstAsync()
-                .Select(x => x ? NavigateToRecordPageAsync() : NavigateToSignInPageAsync())
+                .SelectMany(x => (x ? NavigateToRecordPageAsync() : NavigateToSignInPageAsync()).ToObservable())
                 .ToUnit();
 
         Task NavigateToRecordPageAsync()

@@ -19,7 +19,7 @@ namespace Belnono.UI.Features.Sessions.Views
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(
             propertyName: nameof(Source),
             returnType: typeof(IEnumerable<ContentBlock>),
-            declaringType: typeof(IEnumerable<ContentBlock>),
+            declaringType: typeof(ContentBlocksView),
             defaultValue: default(IEnumerable<ContentBlock>),
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: (bindable, _, newValue) => ((ContentBlocksView) bindable).SetSource((IEnumerable<ContentBlock>) newValue));
