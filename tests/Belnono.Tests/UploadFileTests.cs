@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Reflection;
 using Belnono.UI.Common.Services.Upload;
 using Belnono.UI.Features.Account.Views;
@@ -81,11 +80,11 @@ namespace Belnono.Tests
 
             var uploads = (IUploadService)typeof(SessionDetailViewModel).GetField("_uploadService", BindingFlags.NonPublic | BindingFlags.Instance)
                                                                         .GetValue(app.ViewModel<SessionDetailViewModel>());
-            var first = uploads.StartUpload("again", MakeFile(app, "a.wav", 10));
+            var first = uploads.StartUpload("again", MakeFile(app, "a.wav", 10)).Subscribe();
             var second = uploads.StartUpload("again", MakeFile(app, "b.m4a", 10));
-            first.Wait();
+            first.Dispose();
             Assert.True(uploads.IsJobRunning("again"));
-            second.Wait();
+            second.Subscribe().Dispose();
             Assert.False(uploads.IsJobRunning("again"));
         }
 
