@@ -56,8 +56,7 @@ namespace Belnono.Tests
             Assert.Equal("http://127.0.0.1/faq-changed", app.ViewModel<UI.Features.Web.ViewModels.WebViewModel>().Url);
 
             using var broken = new TestApp(x => File.WriteAllText(Path.Combine(x.Data, "remote_config.json"), "{ broken")).Start();
-            broken.WaitUntil(() => Directory.GetFiles(Path.Combine(broken.Data, "logs")).Any(y => File.ReadAllText(y).Contains("Fetching and activating remote config failed")),
-                             "the logged failure");
+            broken.WaitForLog("Fetching and activating remote config failed", "the logged failure");
             Assert.False(broken.Host.TryTakeDialog(out _));
         }
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using Belnono.UI.Features.Dashboard.Views;
 using Belnono.UI.Features.Record.Views;
 using Belnono.UI.Features.Web.ViewModels;
@@ -47,7 +45,7 @@ namespace Belnono.Tests
             Assert.IsType<DashboardPage>(app.Host.CurrentPage);
 
             app.Host.ReceiveLink("nowhere");
-            app.WaitUntil(() => Directory.GetFiles(Path.Combine(app.Data, "logs")).Any(x => File.ReadAllText(x).Contains("route for: nowhere")), "the failed route");
+            app.WaitForLog("route for: nowhere", "the failed route");
             app.Host.ReceiveLink("record");
             app.WaitForPage<RecordPage>();
         }

@@ -83,7 +83,7 @@ namespace Belnono.Tests
             using var app = new TestApp(x => x.SignedIn()).Start();
             var viewModel = OpenSettings(app);
             var logs = Path.Combine(app.Data, "logs");
-            app.WaitUntil(() => Directory.GetFiles(logs).Any(x => File.ReadAllText(x).Contains("FCM token was registered")), "the app's log entry");
+            app.WaitForLog("FCM token was registered", "the app's log entry");
             var version = $"Version {Xamarin.Essentials.VersionTracking.CurrentVersion} ({Xamarin.Essentials.VersionTracking.CurrentBuild})";
             Assert.Equal(version, viewModel.VersionText);
 

@@ -137,6 +137,9 @@ namespace Belnono.Tests
         /// </summary>
         public void WaitForRemoteConfig() => WaitUntil(() => File.Exists(Path.Combine(Data, "remote_config_activated.json")), "the remote config fetch");
 
+        public void WaitForLog(string text, string what) =>
+            WaitUntil(() => Directory.GetFiles(Path.Combine(Data, "logs")).Any(x => File.ReadAllText(x).Contains(text)), what);
+
         public void WaitForPage<TPage>() => WaitUntil(() => Host.CurrentPage is TPage, typeof(TPage).Name);
 
         public TViewModel ViewModel<TViewModel>() => (TViewModel)Host.OnMain(() => Host.CurrentPage.BindingContext);
