@@ -1,3 +1,4 @@
+using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Features.Account.Views;
 using Belnono.UI.Features.Dashboard.Views;
 using Belnono.UI.Features.Record.Views;
@@ -54,13 +55,13 @@ namespace Belnono.UI
         /// </summary>
         private static void RegisterRoutes()
         {
-            Routing.RegisterRoute("record", typeof(RecordPage));
-            Routing.RegisterRoute("signin", typeof(SignInPage));
-            Routing.RegisterRoute("simple_signin", typeof(SimpleSignInPage));
-            Routing.RegisterRoute("session_detail", typeof(SessionDetailPage));
-            Routing.RegisterRoute("create_session", typeof(CreateSessionPage));
-            Routing.RegisterRoute("web", typeof(WebPage));
-            Routing.RegisterRoute("remote_html", typeof(RemoteHtmlPage));
+            Routing.RegisterRoute(NavigationPaths.PageRecord, typeof(RecordPage));
+            Routing.RegisterRoute(NavigationPaths.PageSignIn, typeof(SignInPage));
+            Routing.RegisterRoute(NavigationPaths.PageSimpleSignIn, typeof(SimpleSignInPage));
+            Routing.RegisterRoute(NavigationPaths.PageSessionDetail, typeof(SessionDetailPage));
+            Routing.RegisterRoute(NavigationPaths.PageCreateSession, typeof(CreateSessionPage));
+            Routing.RegisterRoute(NavigationPaths.PageWeb, typeof(WebPage));
+            Routing.RegisterRoute(NavigationPaths.PageRemoteHtml, typeof(RemoteHtmlPage));
         }
     }
 }

@@ -55,6 +55,6 @@ namespace Belnono.UI.Common.Repositories
         /// Read on each call, so a sign-out or workspace change takes effect without recreating the
         /// repository; null when signed out.
         /// </summary>
-        string WorkspaceId => _preferencesService.GetString("workspace_id", null);
+        string WorkspaceId => _preferencesService.GetString(PreferenceKeys.WorkspaceId, null);
     }
 }

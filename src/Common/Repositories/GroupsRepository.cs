@@ -37,7 +37,7 @@ namespace Belnono.UI.Common.Repositories
         /// </summary>
         string GetWorkspaceId()
         {
-            return _preferencesService.GetString("workspace_id", null);
+            return _preferencesService.GetString(PreferenceKeys.WorkspaceId, null);
         }
 
         /// <summary>

@@ -87,6 +87,6 @@ namespace Belnono.UI.Common.Repositories
 
         // PRIVATE 
 
-        private string WorkspaceId => _preferencesService.GetString("workspace_id", null);
+        private string WorkspaceId => _preferencesService.GetString(PreferenceKeys.WorkspaceId, null);
     }
 }

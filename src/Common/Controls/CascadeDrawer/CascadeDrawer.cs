@@ -72,7 +72,7 @@ namespace Belnono.UI.Common.Controls.CascadeDrawer
         {
             var item = new CascadeDrawerItem(level)
             {
-                WidthRequest = 240
+                WidthRequest = ItemWidth
             };
             // Inserting at 0 leaves level 0 as the last child; later levels come before it.
             Children.Insert(0, item);

@@ -50,7 +50,7 @@ namespace Belnono.UI.Common.Services.Auth
         {
             if (_firebaseAuth.CurrentUser != null)
             {
-                if (_preferencesService.ContainsKey("workspace_id"))
+                if (_preferencesService.ContainsKey(PreferenceKeys.WorkspaceId))
                 {
                     _currentFirebaseUserSubject.OnNext(_firebaseAuth.CurrentUser);
                 }
@@ -87,8 +87,8 @@ namespace Belnono.UI.Common.Services.Auth
         /// </summary>
         IObservable<WpCustomer> RegisterWpCustomer(string email)
         {
-            var firstName = _preferencesService.GetString("sign_in_link_first_name", null);
-            var lastName = _preferencesService.GetString("sign_in_link_last_name", null);
+            var firstName = _preferencesService.GetString(PreferenceKeys.SignInLinkFirstName, null);
+            var lastName = _preferencesService.GetString(PreferenceKeys.SignInLinkLastName, null);
             return _endpointService.RegisterWpCustomer(new WpCustomer(email, firstName, lastName))
                                    .Do(_ => _analyticsService.TrackEvent(AnalyticsEvents.UserRegistered()));
         }
@@ -106,7 +106,7 @@ namespace Belnono.UI.Common.Services.Auth
         {
             // The workspace id is the user's email, so boards and groups are stored under that
             // email.
-            _preferencesService.Set("workspace_id", firebaseUser.Email);
+            _preferencesService.Set(PreferenceKeys.WorkspaceId, firebaseUser.Email);
         }
 
         public IObservable<Unit> SignInWithEmailLink(string email, string link)
@@ -124,9 +124,9 @@ namespace Belnono.UI.Common.Services.Auth
                                                         .ToObservable();
             return sendSignInLinkObservable.Do(_ =>
             {
-                _preferencesService.Set("sign_in_link_email", toEmail);
-                _preferencesService.Set("sign_in_link_first_name", firstName);
-                _preferencesService.Set("sign_in_link_last_name", lastName);
+                _preferencesService.Set(PreferenceKeys.SignInLinkEmail, toEmail);
+                _preferencesService.Set(PreferenceKeys.SignInLinkFirstName, firstName);
+                _preferencesService.Set(PreferenceKeys.SignInLinkLastName, lastName);
             });
         }
 
@@ -157,10 +157,10 @@ namespace Belnono.UI.Common.Services.Auth
         void HandleUserSignedOut()
         {
             _currentFirebaseUserSubject.OnNext(null);
-            _preferencesService.Remove("workspace_id");
-            _preferencesService.Remove("sign_in_link_email");
-            _preferencesService.Remove("sign_in_link_first_name");
-            _preferencesService.Remove("sign_in_link_last_name");
+            _preferencesService.Remove(PreferenceKeys.WorkspaceId);
+            _preferencesService.Remove(PreferenceKeys.SignInLinkEmail);
+            _preferencesService.Remove(PreferenceKeys.SignInLinkFirstName);
+            _preferencesService.Remove(PreferenceKeys.SignInLinkLastName);
             _analyticsService.TrackEvent(AnalyticsEvents.UserSignedOut());
         }
 

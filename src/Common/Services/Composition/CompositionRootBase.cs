@@ -151,7 +151,7 @@ namespace Belnono.UI.Common.Services.Composition
         {
             // The analytics preference is read once, when the service is first built, and defaults
             // to false. Later changes to the preference are not passed through this path.
-            return new AnalyticsService(_preferencesService.Value.GetBool("is_analytics_enabled", false));
+            return new AnalyticsService(_preferencesService.Value.GetBool(PreferenceKeys.IsAnalyticsEnabled, false));
         }
 
         IAudioService CreateAudioService()

@@ -37,13 +37,13 @@ namespace Belnono.UI.Common.Services.Config
 
         Task SetRemoteConfigDefaultsAsync()
         {
-            return _remoteConfig.SetDefaultsAsync(("auth_token_crm", BuildConfig.AuthTokenCRM),
-                                                  ("base_url_crm", "https://app.example/wp-json/wc/v3/customers"),
-                                                  ("base_url_cloud_functions", BuildConfig.BaseUrlCloudFunctions),
-                                                  ("url_webview_faq", "https://app.example/wf-menue"),
-                                                  ("html_privacy_policy", Localization.HtmlPrivacyPolicy),
-                                                  ("feedback_trigger_threshold", 2),
-                                                  ("url_webview_feedback_via_trigger", "https://app.example/wf-feedback1"));
+            return _remoteConfig.SetDefaultsAsync((RemoteConfigKeys.AuthTokenCRM, BuildConfig.AuthTokenCRM),
+                                                  (RemoteConfigKeys.BaseUrlCRM, "https://app.example/wp-json/wc/v3/customers"),
+                                                  (RemoteConfigKeys.BaseUrlCloudFunctions, BuildConfig.BaseUrlCloudFunctions),
+                                                  (RemoteConfigKeys.UrlWebViewFAQ, "https://app.example/wf-menue"),
+                                                  (RemoteConfigKeys.HtmlPrivacyPolicy, Localization.HtmlPrivacyPolicy),
+                                                  (RemoteConfigKeys.FeedbackTriggerThreshold, 2),
+                                                  (RemoteConfigKeys.UrlWebViewFeedbackViaTrigger, "https://app.example/wf-feedback1"));
         }
 
         public async Task TryFetchAndActivateRemoteConfigAsync()
@@ -52,7 +52,7 @@ namespace Belnono.UI.Common.Services.Config
             {
                 // If a refresh is still pending, the cache expiration is zero and a fetch is
                 // forced. Otherwise it is 43200 seconds, which is 12 hours.
-                await FetchAndActivateRemoteConfigAsync(_preferencesService.GetBool("should_refresh_remote_config", false) ? 0 : 43200);
+                await FetchAndActivateRemoteConfigAsync(_preferencesService.GetBool(PreferenceKeys.ShouldRefreshRemoteConfig, false) ? 0 : 43200);
             }
             catch (Exception e)
             {
@@ -66,7 +66,7 @@ namespace Belnono.UI.Common.Services.Config
             await _remoteConfig.FetchAndActivateAsync();
             // The flag is cleared only after both calls succeed. If either call throws, the flag
             // stays true and the next fetch is forced again.
-            _preferencesService.Set("should_refresh_remote_config", false);
+            _preferencesService.Set(PreferenceKeys.ShouldRefreshRemoteConfig, false);
         }
 
         public async Task TryRefreshRemoteConfigAsync()
@@ -85,7 +85,7 @@ namespace Belnono.UI.Common.Services.Config
         {
             // The flag is set before the fetch. If this refresh fails, the next
             // TryFetchAndActivateRemoteConfigAsync still uses a zero expiration.
-            _preferencesService.Set("should_refresh_remote_config", true);
+            _preferencesService.Set(PreferenceKeys.ShouldRefreshRemoteConfig, true);
             return FetchAndActivateRemoteConfigAsync(0);
         }
 

@@ -91,7 +91,7 @@ namespace Belnono.UI.Common.Services.DynamicLink
         /// stored. Errors show a dialog first and then reach CatchAndLogException.
         /// </summary>
         private IObservable<Unit> SignInWithEmailLink(string link) =>
-            _authService.SignInWithEmailLink(_preferencesService.GetString("sign_in_link_email", null), link)
+            _authService.SignInWithEmailLink(_preferencesService.GetString(PreferenceKeys.SignInLinkEmail, null), link)
                         .DoOnError((Exception e) => _userInteractionService.ShowErrorDialogAsync(DialogTitleUnexpectedError, e))
                         .CatchAndLogException();
 

@@ -51,9 +51,9 @@ namespace Belnono.UI.Common.Services.Feedback
         /// </summary>
         private async Task ShowFeedbackViaTriggerIfNeededAsync()
         {
-            if(!_preferencesService.ContainsKey("first_open_time"))
+            if(!_preferencesService.ContainsKey(PreferenceKeys.FirstOpenTime))
             {
-                _preferencesService.Set("first_open_time", Now.ToUnixTimeMilliseconds());
+                _preferencesService.Set(PreferenceKeys.FirstOpenTime, Now.ToUnixTimeMilliseconds());
             }
             else if(ShouldShowFeedbackViaTrigger())
             {
@@ -68,10 +68,10 @@ namespace Belnono.UI.Common.Services.Feedback
         /// </summary>
         private bool ShouldShowFeedbackViaTrigger()
         {
-            var firstOpenTime = _preferencesService.GetLong("first_open_time", 0);
-            var threshold = _configService.GetRemoteDouble("feedback_trigger_threshold");
+            var firstOpenTime = _preferencesService.GetLong(PreferenceKeys.FirstOpenTime, 0);
+            var threshold = _configService.GetRemoteDouble(RemoteConfigKeys.FeedbackTriggerThreshold);
             return
-                !_preferencesService.GetBool("did_show_feedback_via_trigger", false) &&
+                !_preferencesService.GetBool(PreferenceKeys.DidShowFeedbackViaTrigger, false) &&
                 firstOpenTime.DaysUntilNow() > threshold;
         }
 
@@ -81,9 +81,9 @@ namespace Belnono.UI.Common.Services.Feedback
         /// </summary>
         private async Task ShowFeedbackViaTrigger()
         {
-            var url = _configService.GetRemoteString("url_webview_feedback_via_trigger");
+            var url = _configService.GetRemoteString(RemoteConfigKeys.UrlWebViewFeedbackViaTrigger);
             await _navigationService.GoToAsync(ToWebPage(url));
-            _preferencesService.Set("did_show_feedback_via_trigger", true);
+            _preferencesService.Set(PreferenceKeys.DidShowFeedbackViaTrigger, true);
         }
     }
 }

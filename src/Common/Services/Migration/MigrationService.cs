@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Belnono.UI.Common.Repositories;
 using Belnono.UI.Common.Services.Auth;
+using Belnono.UI.Common.Services.Helper;
 using Belnono.UI.Common.Services.Preferences;
 using Plugin.Firebase.Functions;
 using Unit = System.Reactive.Unit;
@@ -33,7 +34,7 @@ namespace Belnono.UI.Common.Services.Migration
         /// </summary>
         public async Task HandleMigrationAsync()
         {
-            var migrationVersion = _preferencesService.GetLong("migration_version", 0);
+            var migrationVersion = _preferencesService.GetLong(PreferenceKeys.MigrationVersion, 0);
             if(migrationVersion < 1)
             {
                 await MigrateFromVersion0();
@@ -59,9 +60,9 @@ namespace Belnono.UI.Common.Services.Migration
         /// before passing the error on.
         /// </summary>
         private IObservable<Unit> CopySessionsToDefaultBoard() =>
-            Observable.FromAsync(_ => _firebaseFunctions.GetHttpsCallable("copySessionsToDefaultBoard").CallAsync())
+            Observable.FromAsync(_ => _firebaseFunctions.GetHttpsCallable(FirebaseFunctionNames.CopySessionsToDefaultBoard).CallAsync())
                       .Retry(3);
 
-        private void SetMigrationVersion(long version) => _preferencesService.Set("migration_version", version);
+        private void SetMigrationVersion(long version) => _preferencesService.Set(PreferenceKeys.MigrationVersion, version);
     }
 }

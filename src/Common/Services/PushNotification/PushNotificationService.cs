@@ -1,4 +1,5 @@
 using Belnono.UI.Common.Models;
+using Belnono.UI.Common.Services.Helper;
 using Genesis.Logging;
 using Plugin.Firebase.CloudMessaging;
 using Plugin.Firebase.CloudMessaging.EventArgs;
@@ -66,7 +67,7 @@ namespace Belnono.UI.Common.Services.PushNotification
 
             return tokenObservable
                 .SelectMany(x =>
-                    _firebaseFunctions.GetHttpsCallable("registerFcmToken")
+                    _firebaseFunctions.GetHttpsCallable(FirebaseFunctionNames.RegisterFcmToken)
                         .CallAsync(new RegisterFcmTokenRequestData(x).ToJson()).ToObservable())
                 .Do(_ => { _logger.Info("FCM token was registered successfully"); });
         }
@@ -81,7 +82,7 @@ namespace Belnono.UI.Common.Services.PushNotification
 
             return tokenObservable
                 .SelectMany(x =>
-                    _firebaseFunctions.GetHttpsCallable("unregisterFcmToken")
+                    _firebaseFunctions.GetHttpsCallable(FirebaseFunctionNames.UnregisterFcmToken)
                         .CallAsync(new RegisterFcmTokenRequestData(x).ToJson()).ToObservable())
                 .Do(_ => { _logger.Info("FCM token was unregistered successfully"); });
         }

@@ -31,6 +31,6 @@ namespace Belnono.UI.Common.Services.Web
         public IObservable<WpCustomer> RegisterWpCustomer(WpCustomer wpCustomer) =>
             _restApiService.Post<WpCustomer>(CustomersUrl, wpCustomer.ToQueryDict());
 
-        string CustomersUrl => _configService.GetRemoteString("base_url_crm");
+        string CustomersUrl => _configService.GetRemoteString(RemoteConfigKeys.BaseUrlCRM);
     }
 }

@@ -58,7 +58,7 @@ namespace Belnono.UI.Common.Services.Web
         IObservable<T> Send<T>(string url, IDictionary<string, string> queries, Func<IFlurlRequest, Task<string>> send) =>
             _networkStateService.VerifyNetwork()
                                 .SelectMany(_ => send(url.SetQueryParams(queries)
-                                                         .WithOAuthBearerToken(_configService.GetRemoteString("auth_token_crm"))))
+                                                         .WithOAuthBearerToken(_configService.GetRemoteString(RemoteConfigKeys.AuthTokenCRM))))
                                 .Select(JsonConvert.DeserializeObject<T>);
     }
 }

@@ -224,14 +224,14 @@ namespace Belnono.UI.Features.Account.ViewModels {
         /// </summary>
         private void InitWorkspaceIdPersistence() {
             this.WhenAnyObservable(x => x.GetWorkspaceCommand)
-                .SubscribeSafe(x => { _preferencesService.Set("workspace_id", x.Id); }).DisposeWith(Disposables);
+                .SubscribeSafe(x => { _preferencesService.Set(PreferenceKeys.WorkspaceId, x.Id); }).DisposeWith(Disposables);
 
             // The stored workspace id is kept when closing during the magic-link flow, so it is
             // still present when the emailed link is opened. In any other state, closing forgets
             // the workspace.
             this.WhenAnyObservable(x => x.CloseCommand)
                 .Where(_ => SignInMethod != SignInMethod.MagicLink)
-                .SubscribeSafe(x => { _preferencesService.Remove("workspace_id"); }).DisposeWith(Disposables);
+                .SubscribeSafe(x => { _preferencesService.Remove(PreferenceKeys.WorkspaceId); }).DisposeWith(Disposables);
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using Belnono.UI.Common.Services.Auth;
 using Belnono.UI.Common.Services.Config;
 using Belnono.UI.Common.Services.Feedback;
 using Belnono.UI.Common.Services.FilePicker;
+using Belnono.UI.Common.Services.Helper;
 using Belnono.UI.Common.Services.Migration;
 using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Common.Services.Preferences;
@@ -114,8 +115,8 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
             // then "general". Errors are logged so one failure does not surface to the user.
             Disposables.Add(
                 _pushNotificationService.CheckIfValid()
-                                        .SelectMany(_ => _pushNotificationService.SubscribeToTopic("silent"))
-                                        .SelectMany(_ => _pushNotificationService.SubscribeToTopic("general"))
+                                        .SelectMany(_ => _pushNotificationService.SubscribeToTopic(FcmTopics.Silent))
+                                        .SelectMany(_ => _pushNotificationService.SubscribeToTopic(FcmTopics.General))
                                         .CatchAndLogException()
                                         .SubscribeSafe());
             // The FCM token is registered each time the user becomes signed in.
@@ -187,7 +188,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
         Task NavigateToFAQPageAsync()
         {
             _analyticsService.TrackEvent(AnalyticsEvents.DashboardTapFaq());
-            string faqUrl = _configService.GetRemoteString("url_webview_faq");
+            string faqUrl = _configService.GetRemoteString(RemoteConfigKeys.UrlWebViewFAQ);
             return _navigationService.GoToAsync(NavigationPaths.ToWebPage(faqUrl));
         }
 
@@ -225,7 +226,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
         }
 
         IObservable<bool> IsValidUploadUrl(string url) =>
-            _firebaseFunctions.GetHttpsCallable("validateData")
+            _firebaseFunctions.GetHttpsCallable(FirebaseFunctionNames.ValidateData)
                 .CallAsync<ValidationResponseData>(new ValidationRequestData(ValidationType.UploadUrl, url).ToJson())
                 .ToObservable()
                 .Select(x => x.IsValid);
@@ -351,7 +352,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
 
         async Task ShowAnalyticsOptInDialogIfNeededAsync()
         {
-            bool didShowAnalyticsOptInDialog = _preferencesService.GetBool("did_show_analytics_opt_in_dialog", false);
+            bool didShowAnalyticsOptInDialog = _preferencesService.GetBool(PreferenceKeys.DidShowAnalyticsOptInDialog, false);
             if (didShowAnalyticsOptInDialog) return;
             await ShowAnalyticsOptInDialogAsync();
         }
@@ -385,7 +386,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
             }
             // The flag is set only after a choice is made. If the dialog throws, the flag stays
             // false and the dialog appears again on the next dashboard load.
-            _preferencesService.Set("did_show_analytics_opt_in_dialog", true);
+            _preferencesService.Set(PreferenceKeys.DidShowAnalyticsOptInDialog, true);
         }
 
         async Task ShowPrivacyPolicyWebViewAsync()
@@ -400,7 +401,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
                 .Where(x => x.Previous.Location.OriginalString.EndsWith("/remote_html"))
                 .FirstAsync()
                 .SubscribeSafe(_ => tcs.SetResult(Unit.Default));
-            await _navigationService.GoToAsync(NavigationPaths.ToRemoteHtmlPage("html_privacy_policy"));
+            await _navigationService.GoToAsync(NavigationPaths.ToRemoteHtmlPage(RemoteConfigKeys.HtmlPrivacyPolicy));
             await tcs.Task;
         }
 
@@ -412,7 +413,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
         {
             _analyticsService.IsEnabled = isEnabled;
             _analyticsTracker.IsEnabled = isEnabled;
-            _preferencesService.Set("is_analytics_enabled", isEnabled);
+            _preferencesService.Set(PreferenceKeys.IsAnalyticsEnabled, isEnabled);
         }
 
         /// <summary>
@@ -432,7 +433,7 @@ namespace Belnono.UI.Features.Dashboard.ViewModels
         {
             // The stored migration version goes into the error message, with 0 when no migration
             // version has been stored.
-            string migrationVersion = _preferencesService.GetLong("migration_version", 0).ToString();
+            string migrationVersion = _preferencesService.GetLong(PreferenceKeys.MigrationVersion, 0).ToString();
             return _userInteractionService.ShowAsDialogAsync(new UserInfoBuilder()
                                          .WithTitle(Localization.DialogTitleMigrationError)
                                          .WithMessage(Localization.DialogMessageMigrationError.WithParams(migrationVersion, e.Message))

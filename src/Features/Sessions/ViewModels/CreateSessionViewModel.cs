@@ -10,6 +10,7 @@ using Belnono.UI.Common.Models.Sessions;
 using Belnono.UI.Common.Repositories;
 using Belnono.UI.Common.Services.Analytics;
 using Belnono.UI.Common.Services.FilePicker;
+using Belnono.UI.Common.Services.Helper;
 using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Common.Services.Preferences;
 using Belnono.UI.Common.Services.Scheduler;
@@ -131,7 +132,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels
         private System.Threading.Tasks.Task<SessionResponseData> CreateSessionAsync()
         {
             _analyticsService.TrackEvent(CreateSession(_sessionFile));
-            var functionName = "createSessionDetail";
+            var functionName = FirebaseFunctionNames.CreateSessionDetail;
             var createSessionCall = _firebaseFunctions.GetHttpsCallable(functionName);
             return createSessionCall.CallAsync<SessionResponseData>(CreateSessionRequestData());
         }
@@ -140,7 +141,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels
         {
             // A missing "workspace_id" preference gives null, which is then sent in the request as
             // it is.
-            var workspaceId = _preferencesService.GetString("workspace_id", null);
+            var workspaceId = _preferencesService.GetString(PreferenceKeys.WorkspaceId, null);
             var board = Board.Default();
             var group = Group.Default();
             // The speaker picker is zero-based and lists the values 1 to 20, so index 0 sends 1

@@ -12,6 +12,7 @@ using Belnono.UI.Common.Repositories;
 using Belnono.UI.Common.Services.Analytics;
 using Belnono.UI.Common.Services.Config;
 using Belnono.UI.Common.Services.FilePicker;
+using Belnono.UI.Common.Services.Helper;
 using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Common.Services.Scheduler;
 using Belnono.UI.Common.Services.Sharing;
@@ -114,17 +115,17 @@ namespace Belnono.UI.Features.Sessions.ViewModels {
 
     IObservable<Unit> UpdateSessionsFileUrlInFirestore(SessionFileUploadResult uploadResult) =>
       _firebaseFunctions //
-        .GetHttpsCallable("handleSessionFileUploadResult")
+        .GetHttpsCallable(FirebaseFunctionNames.HandleSessionFileUploadResult)
         .CallAsync(uploadResult.ToJson())
         .ToObservable();
 
     Task ShareAsync() {
       var subject = Localization.ShareSubjectSessionDetail;
       var text = Localization.ShareTextSessionDetail;
-      var urlCloudFunctions = _configService.GetRemoteString("base_url_cloud_functions");
+      var urlCloudFunctions = _configService.GetRemoteString(RemoteConfigKeys.BaseUrlCloudFunctions);
       // The PDF link is built from a remotely configured base URL plus the session id as a query
       // parameter.
-      var url = $"{urlCloudFunctions}/generateSessionPdf?session_id={_pageParams.SessionId}";
+      var url = $"{urlCloudFunctions}/{FirebaseFunctionNames.GenerateSessionPdf}?session_id={_pageParams.SessionId}";
       return _sharingService.ShareText(subject, text, url);
     }
 

@@ -1,5 +1,6 @@
 using Belnono.UI.Common.Base;
 using Belnono.UI.Common.Controls;
+using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Features.Sessions.ViewModels;
 using Belnono.UI.Resources;
 using Xamarin.CommunityToolkit.Markup;
@@ -14,7 +15,7 @@ namespace Belnono.UI.Features.Sessions.Views
     /// Shell passes the "session_file" query value into SessionFile, which triggers view model
     /// initialization.
     /// </summary>
-    [QueryProperty(nameof(SessionFile), "session_file")]
+    [QueryProperty(nameof(SessionFile), NavigationPaths.ParamSessionFile)]
     public sealed class CreateSessionPage : ContentPageBase<CreateSessionViewModel>
     {
         #region General

@@ -3,6 +3,7 @@ using System.Linq;
 using Belnono.UI.Common.Base;
 using Belnono.UI.Common.Controls;
 using Belnono.UI.Common.Models.Sessions;
+using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Features.Sessions.ViewModels;
 using Belnono.UI.Resources;
 using Belnono.UI.Resources.Icons;
@@ -21,8 +22,8 @@ namespace Belnono.UI.Features.Sessions.Views
     /// first; both collect the value and then try to initialize, letting the view model start with
     /// whatever parameters have arrived so far.
     /// </summary>
-    [QueryProperty(nameof(SessionId), "session_id")]
-    [QueryProperty(nameof(PageParams), "session_detail_page_params")]
+    [QueryProperty(nameof(SessionId), NavigationPaths.ParamSessionId)]
+    [QueryProperty(nameof(PageParams), NavigationPaths.ParamSessionDetailPageParams)]
     public sealed class SessionDetailPage : ContentPageBase<SessionDetailViewModel>
     {
         

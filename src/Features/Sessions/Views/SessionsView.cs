@@ -3,6 +3,7 @@ using Belnono.UI.Common.Controls;
 using Belnono.UI.Common.Effects;
 using Belnono.UI.Features.Sessions.ViewModels;
 using Belnono.UI.Resources;
+using Belnono.UI.Resources.Fonts;
 using Belnono.UI.Resources.Icons;
 using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
@@ -120,7 +121,7 @@ namespace Belnono.UI.Features.Sessions.Views
                         
                         new Label
                             {
-                                FontFamily = "montserrat-semi-bold.ttf",
+                                FontFamily = FontRef.MontserratSemiBold,
                                 TextColor = ColorsDictionary.Accent,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 InputTransparent = true,

@@ -8,6 +8,7 @@ using Belnono.UI.Common.Base;
 using Belnono.UI.Common.Extensions;
 using Belnono.UI.Common.Services.Analytics;
 using Belnono.UI.Common.Services.Auth;
+using Belnono.UI.Common.Services.Config;
 using Belnono.UI.Common.Services.Email;
 using Belnono.UI.Common.Services.Logging;
 using Belnono.UI.Common.Services.Navigation;
@@ -69,7 +70,7 @@ namespace Belnono.UI.Features.Settings.ViewModels
 
         private void InitCommands()
         {
-            NavigateToPrivacyPolicyPageCommand = ReactiveCommand.CreateFromTask(() => _navigationService.GoToAsync(NavigationPaths.ToRemoteHtmlPage("html_privacy_policy")));
+            NavigateToPrivacyPolicyPageCommand = ReactiveCommand.CreateFromTask(() => _navigationService.GoToAsync(NavigationPaths.ToRemoteHtmlPage(RemoteConfigKeys.HtmlPrivacyPolicy)));
             SignOutCommand = ReactiveCommand.CreateFromObservable((Unit _) => SignOut());
             SendFeedbackCommand = ReactiveCommand.CreateFromTask(() => _emailService.ComposePlainAsync(Localization.MailSubjectFeedback, GetFeedbackMailBody(), Localization.MailRecipientFeedback));
             SendLogOutputCommand = ReactiveCommand.CreateFromTask(() => _emailService.ComposeAsync(GetLogOutputMessage()));
@@ -163,7 +164,7 @@ namespace Belnono.UI.Features.Settings.ViewModels
         /// new value only when re-read. Defaults to false, meaning analytics is off until the user
         /// opts in.
         /// </summary>
-        public bool IsAnalyticsEnabled => _preferencesService.GetBool("is_analytics_enabled", false);
+        public bool IsAnalyticsEnabled => _preferencesService.GetBool(PreferenceKeys.IsAnalyticsEnabled, false);
 
         public string VersionText => Localization.Version.WithParams(VersionTracking.CurrentVersion, VersionTracking.CurrentBuild);
 
@@ -179,7 +180,7 @@ namespace Belnono.UI.Features.Settings.ViewModels
         {
             _analyticsService.IsEnabled = isEnabled;
             _analyticsTracker.IsEnabled = isEnabled;
-            _preferencesService.Set("is_analytics_enabled", isEnabled);
+            _preferencesService.Set(PreferenceKeys.IsAnalyticsEnabled, isEnabled);
         }
 
         #endregion

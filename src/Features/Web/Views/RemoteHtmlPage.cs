@@ -1,5 +1,6 @@
 using Belnono.UI.Common.Base;
 using Belnono.UI.Common.Controls;
+using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Features.Web.ViewModels;
 using Belnono.UI.Resources;
 using Xamarin.CommunityToolkit.Markup;
@@ -12,7 +13,7 @@ namespace Belnono.UI.Features.Web.Views
     /// Shell sets RemoteConfigKey from the "html_remote_config_key" query parameter, and that
     /// setter is what builds the view model.
     /// </summary>
-    [QueryProperty("RemoteConfigKey", "html_remote_config_key")]
+    [QueryProperty("RemoteConfigKey", NavigationPaths.ParamHtmlRemoteConfigKey)]
     public sealed class RemoteHtmlPage : ContentPageBase<RemoteHtmlViewModel>
     {
         public RemoteHtmlPage()

@@ -1,5 +1,6 @@
 using Belnono.UI.Common.Base;
 using Belnono.UI.Common.Controls;
+using Belnono.UI.Common.Services.Navigation;
 using Belnono.UI.Features.Web.ViewModels;
 using Belnono.UI.Resources;
 using Xamarin.CommunityToolkit.Markup;
@@ -11,7 +12,7 @@ namespace Belnono.UI.Features.Web.Views
     /// <summary>
     /// Shell fills Url from the "url" query parameter; the setter then creates the view model.
     /// </summary>
-    [QueryProperty("Url", "url")]
+    [QueryProperty("Url", NavigationPaths.ParamUrl)]
     public sealed class WebPage : ContentPageBase<WebViewModel>
     {
         /// <summary>
