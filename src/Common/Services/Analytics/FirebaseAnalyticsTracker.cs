@@ -65,13 +65,12 @@ namespace Belnono.UI.Common.Services.Analytics
         void LogTimedEvent(AnalyticsEvent analyticsEvent)
         {
             if (_timedEvents.TryRemoveFirst(x => x.analyticsEvent.Name == analyticsEvent.Name,
-                                            out var tuple))
+                                            out var timedEvent))
             {
-                var event2Log = tuple.analyticsEvent;
                 // Elapsed time is written into the begin event's dictionary, e.g. begin at 1000 ms
                 // and end at 3500 ms logs elapsedTime 2500.
-                event2Log.Parameters[ElapsedTime] = DateTimeOffset.Now.ToUnixTimeMilliseconds() - tuple.beginTimestamp;
-                LogEvent(event2Log);
+                timedEvent.analyticsEvent.Parameters[ElapsedTime] = DateTimeOffset.Now.ToUnixTimeMilliseconds() - timedEvent.beginTimestamp;
+                LogEvent(timedEvent.analyticsEvent);
             }
         }
 

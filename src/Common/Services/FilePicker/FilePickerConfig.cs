@@ -22,13 +22,13 @@ namespace Belnono.UI.Common.Services.FilePicker
         public string VideoWildCard { get; }
         public string VideoMP4 { get; }
 
-        public IEnumerable<string> GetTypes(IEnumerable<FilePickerType> types) => types.Select(GetType);
+        public IEnumerable<string> GetTypes(IEnumerable<FilePickerType> types) => types.Select(GetPickerType);
 
         /// <summary>
         /// Any value outside the four cases throws ArgumentException. Because Select is lazy, it
         /// throws when GetTypes is enumerated, not when it is called.
         /// </summary>
-        private string GetType(FilePickerType type) => type switch {
+        private string GetPickerType(FilePickerType type) => type switch {
             FilePickerType.AudioWildCard => AudioWildCard,
             FilePickerType.AudioWav => AudioWav,
             FilePickerType.VideoWildCard => VideoWildCard,

@@ -48,7 +48,7 @@ namespace Belnono.UI.Features.Account.ViewModels {
             InitContinueCommand();
             InitSignInCommands();
             InitGetWorkspaceCommand();
-            InitFetchSignInMethodsCommand();
+            InitFetchSignInMethodCommand();
         }
 
         private void InitCloseCommand() {
@@ -64,8 +64,8 @@ namespace Belnono.UI.Features.Account.ViewModels {
             IObservable<bool> continueCanExecute = this.WhenAnyValue(x => x.CarouselPosition,
                 x => x.WorkspaceUrlPrefix,
                 x => x.Email,
-                (position, workspaceId, email) =>
-                    (position == 0 && !string.IsNullOrEmpty(workspaceId)) ||
+                (position, workspaceUrlPrefix, email) =>
+                    (position == 0 && !string.IsNullOrEmpty(workspaceUrlPrefix)) ||
                     (position == 1 && email.IsValidEmailAddress()));
 
             ContinueCommand = ReactiveCommand.CreateFromObservable(Continue, continueCanExecute);
@@ -144,7 +144,7 @@ namespace Belnono.UI.Features.Account.ViewModels {
             }
         }
 
-        private void InitFetchSignInMethodsCommand() {
+        private void InitFetchSignInMethodCommand() {
             FetchSignInMethodCommand = ReactiveCommand.CreateFromObservable<Unit, SignInMethod>(_ => FetchSignInMethod());
         }
 
@@ -166,11 +166,11 @@ namespace Belnono.UI.Features.Account.ViewModels {
             // A non-null Workspace moves the carousel to page 1 (email). A fetched sign-in method
             // other than Undefined moves it to page 2. Before either fires, CarouselPosition keeps
             // its default of 0 (workspace page).
-            IObservable<int> resetStateObservable = this.WhenAnyValue(x => x.Workspace).WhereNotNull().Select(_ => 1);
+            IObservable<int> workspaceObservable = this.WhenAnyValue(x => x.Workspace).WhereNotNull().Select(_ => 1);
             IObservable<int> signInMethodObservable = this.WhenAnyValue(x => x.SignInMethod)
                 .Where(x => x != SignInMethod.Undefined).Select(_ => 2);
 
-            Observable.Merge(resetStateObservable, signInMethodObservable)
+            Observable.Merge(workspaceObservable, signInMethodObservable)
                 .ToPropertyEx(this, x => x.CarouselPosition)
                 .DisposeWith(Disposables);
         }

@@ -82,7 +82,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels
 
         private async Task HandleUpdateTitle(string title)
         {
-            var tempTitle = Title;
+            var previousTitle = Title;
             // Set before saving so the new title shows at once, even while the repository call is
             // still running.
             Title = title;
@@ -95,7 +95,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels
                 // Restores the title shown before the optimistic update, so the row never keeps a
                 // title that failed to save; the rethrow then reaches ThrownExceptions and the
                 // error dialog.
-                Title = tempTitle;
+                Title = previousTitle;
                 throw;
             }
         }

@@ -149,7 +149,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels {
       InitCreationDateStringProperty();
       InitShowsProgressIndicatorProperty();
       InitShowsContentViewProperty();
-      ShowsErrorViewProperty();
+      InitShowsErrorViewProperty();
       InitUserInfoTextProperty();
     }
 
@@ -209,7 +209,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels {
         .DisposeWith(Disposables);
     }
 
-    void ShowsErrorViewProperty() {
+    void InitShowsErrorViewProperty() {
       this
         .WhenAnyValue(x => x.SessionDetail.Status, x => x.ShowsProgressIndicator) //
         .Select(x => ShouldShowErrorView(x.Item1, x.Item2))
