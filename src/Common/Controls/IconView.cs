@@ -16,7 +16,7 @@ namespace Belnono.UI.Common.Controls
         /// </summary>
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(string), typeof(string), "", defaultBindingMode: BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) =>
         {
-            (bindable as IconView).Source = (ImageSource)(string)$"Icons/{newValue}.svg";
+            (bindable as IconView).Source = $"Icons/{newValue}.svg";
         });
 
         public string Icon

@@ -153,7 +153,7 @@ namespace Belnono.UI.Common.Controls.CascadeDrawer
             _resultView = view;
             _resultView.Opacity = 0;
             // The left margin is levels * 48 - 18, e.g. 3 levels gives 126.
-            _resultView.Margin = new Thickness(_levels * (ItemWidth * 0.2) - (18), 0, 0, 0);
+            _resultView.Margin = new Thickness(_levels * (ItemWidth * 0.2) - 18, 0, 0, 0);
             Children.Insert(0, _resultView);
             await _resultView.FadeTo(1);
         }

@@ -65,8 +65,7 @@ namespace Belnono.UI.Common.Services.Auth
 
         public IObservable<Unit> SignInWithEmailAndPassword(string email, string password)
         {
-            var signInTask = _firebaseAuth.SignInWithEmailAndPasswordAsync(email, password);
-            return SignInWithTask(signInTask);
+            return SignInWithTask(_firebaseAuth.SignInWithEmailAndPasswordAsync(email, password));
         }
 
         /// <summary>
@@ -111,8 +110,7 @@ namespace Belnono.UI.Common.Services.Auth
 
         public IObservable<Unit> SignInWithEmailLink(string email, string link)
         {
-            var signInTask = _firebaseAuth.SignInWithEmailLinkAsync(email, link);
-            return SignInWithTask(signInTask);
+            return SignInWithTask(_firebaseAuth.SignInWithEmailLinkAsync(email, link));
         }
 
         public IObservable<Unit> SendSignInLink(string toEmail, string firstName, string lastName)
@@ -146,8 +144,7 @@ namespace Belnono.UI.Common.Services.Auth
 
         public IObservable<Unit> SignOut()
         {
-            var signOutObservable = _firebaseAuth.SignOutAsync().ToObservable();
-            return signOutObservable.Do(_ => HandleUserSignedOut());
+            return _firebaseAuth.SignOutAsync().ToObservable().Do(_ => HandleUserSignedOut());
         }
 
         /// <summary>

@@ -82,7 +82,7 @@ namespace Belnono.UI.Common.Services.DynamicLink
         /// </summary>
         private IObservable<Unit> HandleDynamicLink(string link)
         {
-            if(_authService.IsSignInWithEmailLink(link) == false) return _navigationService.GoToAsync(link).ToObservable().CatchAndLogException();
+            if(!_authService.IsSignInWithEmailLink(link)) return _navigationService.GoToAsync(link).ToObservable().CatchAndLogException();
             return SignInWithEmailLink(link);
         }
 

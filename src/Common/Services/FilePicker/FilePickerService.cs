@@ -37,7 +37,7 @@ namespace Belnono.UI.Common.Services.FilePicker
                 throw new NoFilePickedException();
             }
             // The picker's own filter is followed by an extension check against allowedTypes.
-            if(IsFileAllowed(PickedFileData, allowedTypes) != false) return PickedFileData;
+            if(IsFileAllowed(PickedFileData, allowedTypes)) return PickedFileData;
             
             var fileName = PickedFileData.FileName;
             PickedFileData = null;

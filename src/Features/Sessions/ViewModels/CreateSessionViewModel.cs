@@ -129,12 +129,11 @@ namespace Belnono.UI.Features.Sessions.ViewModels
         /// returns the session data as its result. The analytics event is sent before the call, so
         /// it is recorded even when the call fails.
         /// </summary>
-        private System.Threading.Tasks.Task<SessionResponseData> CreateSessionAsync()
+        private Task<SessionResponseData> CreateSessionAsync()
         {
             _analyticsService.TrackEvent(CreateSession(_sessionFile));
-            var functionName = FirebaseFunctionNames.CreateSessionDetail;
-            var createSessionCall = _firebaseFunctions.GetHttpsCallable(functionName);
-            return createSessionCall.CallAsync<SessionResponseData>(CreateSessionRequestData());
+            return _firebaseFunctions.GetHttpsCallable(FirebaseFunctionNames.CreateSessionDetail)
+                                     .CallAsync<SessionResponseData>(CreateSessionRequestData());
         }
 
         private string CreateSessionRequestData()
@@ -184,7 +183,7 @@ namespace Belnono.UI.Features.Sessions.ViewModels
         /// Goes back two levels before opening the detail page, so the create screens are not left
         /// on the back stack under it. The three steps must run in this order.
         /// </summary>
-        private async System.Threading.Tasks.Task NavigateToSessionDetail(string sessionId)
+        private async Task NavigateToSessionDetail(string sessionId)
         {
             await _navigationService.GoToAsync("..");
             await _navigationService.GoToAsync("..");
