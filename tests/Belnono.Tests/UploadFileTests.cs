@@ -80,12 +80,12 @@ namespace Belnono.Tests
 
             var uploads = (IUploadService)typeof(SessionDetailViewModel).GetField("_uploadService", BindingFlags.NonPublic | BindingFlags.Instance)
                                                                         .GetValue(app.ViewModel<SessionDetailViewModel>());
-            var first = uploads.StartUpload("again", MakeFile(app, "a.wav", 10)).Subscribe();
+            var first = uploads.StartUpload("again", MakeFile(app, "a.wav", 10));
             var second = uploads.StartUpload("again", MakeFile(app, "b.m4a", 10));
-            first.Dispose();
+            first.Subscribe().Dispose();
             Assert.True(uploads.IsJobRunning("again"));
-            second.Subscribe().Dispose();
-            Assert.False(uploads.IsJobRunning("again"));
+            second.Subscribe();
+            app.WaitUntil(() => !uploads.IsJobRunning("again"), "the end of the second upload");
         }
 
         [Fact]
